@@ -1,0 +1,30 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace brireBex.Custom_Controls
+{
+    public partial class SearchBox : TextBox
+    {
+        public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.Register(nameof(Placeholder), typeof(string), typeof(SearchBox), new PropertyMetadata("Search..."));
+
+        public string Placeholder
+        {
+            get => (string)GetValue(PlaceholderProperty);
+            set => SetValue(PlaceholderProperty, value);
+        }
+
+        public SearchBox() : base()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Emptying Text fires the template trigger, which shows the placeholder and hides this
+        /// button. The button is not focusable, so focus stays in the box.
+        /// </summary>
+        private void ClearSearchTermButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Clear();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Windows;
+
+namespace brireBex
+{
+    /// <summary>
+    /// Interaction logic for DiscoverCydaTraConfiguratorPromo.xaml
+    /// </summary>
+    public partial class DiscoverCydaTraConfiguratorPromo : Window
+    {
+        readonly Window ownerWindow;
+        public DiscoverCydaTraConfiguratorPromo(Window ownerWindow = null)
+        {
+            InitializeComponent();
+            this.ownerWindow = ownerWindow;
+            
+            Loaded += AwakeFromXaml;
+            PreviewKeyDown += CloseIfEscape;
+        }
+        
+        void CloseIfEscape(object sender, System.Windows.Input.KeyEventArgs e) {
+            if (e.Key == System.Windows.Input.Key.Escape) { this.Close(); }
+        }
+
+        void AwakeFromXaml(object sender, RoutedEventArgs e)
+        {
+            var ownerWindow = this.ownerWindow;
+            if (ownerWindow == null) { return; }
+            // Centres over the owner: owner at 100 wide 800, this 400, gives Left 100 + (800 -
+            // 400) / 2 = 300.
+            this.Top = ownerWindow.Top + (ownerWindow.Height - this.Height) / 2;
+            this.Left = ownerWindow.Left + (ownerWindow.Width - this.Width) / 2;
+        }
+        
+        void LearnMoreButton_Click(object sender, RoutedEventArgs e)
+        {
+            (Application.Current as App)?.LaunchCydatraUri(GlobalConstants.cydaTraConfiguratorPromoUri);
+            // The dialog closes after launching the link, reporting false as with a dismissal.
+            DialogResult = false;
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+
+namespace brireBex.Prototype
+{
+    /// <summary>
+    /// One condition on another key, read from a manifest dictionary. Each list or flag stays null
+    /// when its key is absent or has the wrong type, so null means that test is not set.
+    /// </summary>
+    public class PFMTargetConditionPrototype
+    {
+        public List<object> ContainsAny { get; private set; }
+        public List<object> NotContainsAny { get; private set; }
+        public List<object> RangeList { get; private set; }
+        public List<object> NotRangeList { get; private set; }
+        public bool? Present { get; private set; }
+        public string TargetPath { get; private set; }
+        private PFMTargetConditionPrototype() { }
+        private PFMTargetConditionPrototype(string targetPath, Dictionary<string, object> dependencyDictionary)
+        {
+            TargetPath = targetPath;
+
+            if (dependencyDictionary.TryGetValue("pfm_contains_any", out object containsAnyObject) && containsAnyObject is List<object> containsAnyArray)
+            {
+                ContainsAny = containsAnyArray;
+            }
+
+            if (dependencyDictionary.TryGetValue("pfm_n_contains_any", out object notContainsAnyObject) && notContainsAnyObject is List<object> notContainsAnyArray)
+            {
+                NotContainsAny = notContainsAnyArray;
+            }
+
+            if (dependencyDictionary.TryGetValue("pfm_range_list", out object rangeListObject) && rangeListObject is List<object> rangeList)
+            {
+                RangeList = rangeList;
+            }
+
+            if (dependencyDictionary.TryGetValue("pfm_n_range_list", out object notRangeListObject) && notRangeListObject is List<object> notRangeList)
+            {
+                NotRangeList = notRangeList;
+            }
+
+            if (dependencyDictionary.TryGetValue("pfm_present", out object presentObject) && presentObject is bool present)
+            {
+                Present = present;
+            }
+        }
+
+
+
+        /// <summary>
+        /// Returns null unless pfm_target is a string and at least one of the five test keys is
+        /// present. Only presence is checked, so a condition whose test keys all have the wrong
+        /// type is still created with every test null.
+        /// </summary>
+        public static PFMTargetConditionPrototype NewTargetConditionPrototype(Dictionary<string, object> conditionDictionary)
+        {
+            // "pfm_target"
+            if (!conditionDictionary.TryGetValue("pfm_target", out var targetObject) || !(targetObject is string targetPath)) { return null; }
+            if (!conditionDictionary.ContainsKey("pfm_contains_any") && !conditionDictionary.ContainsKey("pfm_n_contains_any") && !conditionDictionary.ContainsKey("pfm_range_list") && !conditionDictionary.ContainsKey("pfm_n_range_list") && !conditionDictionary.ContainsKey("pfm_present")) { return null; }
+
+            return new PFMTargetConditionPrototype(targetPath, conditionDictionary);
+        }
+
+        /// <summary>
+        /// Reports whether this condition's tests fit a target of the given kind: arrays take no
+        /// range lists; booleans, numbers and dates take no contains-any lists; any kind not listed
+        /// passes.
+        /// </summary>
+        public bool SupportsPreferenceType(PFMKeyPrototype.Kinds targetType)
+        {
+            switch (targetType)
+            {
+                case PFMKeyPrototype.Kinds.dictionary:
+                    if (RangeList != null || NotRangeList != null || ContainsAny != null || NotContainsAny != null) { return false; }
+                    return false;
+
+                case PFMKeyPrototype.Kinds.array:
+                    if (RangeList != null || NotRangeList != null) { return false; }
+                    break;
+
+                case PFMKeyPrototype.Kinds.boolean:
+                    if (ContainsAny != null || NotContainsAny != null) { return false; }
+                    break;
+
+                case PFMKeyPrototype.Kinds.integer:
+                case PFMKeyPrototype.Kinds.real:
+                    if (ContainsAny != null || NotContainsAny != null) { return false; }
+                    break;
+
+                case PFMKeyPrototype.Kinds.date:
+                    if (ContainsAny != null || NotContainsAny != null) { return false; }
+                    break;
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using static brireBex.Prototype.PFMDomain;
+
+namespace brireBex.Settings_Objects
+{
+    struct CascadingManifestSettings : IEquatable<CascadingManifestSettings>
+    {
+        public HashSet<string> supportedPlatforms;
+
+        #region EqualityComparer
+
+        public bool Equals(CascadingManifestSettings other)
+        {
+            // Compares the set references, not their contents, so two separately built sets with
+            // the same platforms are not equal.
+            return (this.supportedPlatforms == other.supportedPlatforms);
+        }
+
+        #endregion
+
+        #region Static Constructors
+
+        /// <summary>
+        /// Names are lowercased, so an enum member named Foo is stored as "foo". Lookups must use
+        /// lowercase names.
+        /// </summary>
+        public static CascadingManifestSettings NewWithAllPlatforms()
+        {
+            return new CascadingManifestSettings
+            {
+                supportedPlatforms = new HashSet<string>(
+                        Enum.GetNames(typeof(PossibleSupportedPlatforms)).ToList().ConvertAll<string>(capitalized => capitalized.ToLower()))
+            };
+        }
+
+        #endregion
+    }
+}
