@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 
-namespace brireBex.Prototype
+namespace NORSANEX.Manifests
 {
   //all fields are optional
-  public readonly struct PFMXSharedIPad : IEquatable<PFMXSharedIPad>
+  public readonly struct SharedIPad : IEquatable<SharedIPad>
   {
     /// <summary>
     /// Each field is null when its key is missing or holds the wrong type.
     /// </summary>
-    public readonly PFMXSharedIPad.Modes? Mode;
+    public readonly SharedIPad.Modes? Mode;
     public readonly bool? DeviceChannel;
     public readonly bool? UserChannel;
 
@@ -17,12 +17,12 @@ namespace brireBex.Prototype
         /// Keys are matched exactly and case-sensitively, so "Allowed" maps to no mode and leaves
         /// Mode null.
         /// </summary>
-        private static Dictionary<string, PFMXSharedIPad.Modes> modeStringsMap = new Dictionary<string, PFMXSharedIPad.Modes>
+        private static Dictionary<string, SharedIPad.Modes> modeStringsMap = new Dictionary<string, SharedIPad.Modes>
         {
-            { "allowed", PFMXSharedIPad.Modes.Allowed},
-            { "required", PFMXSharedIPad.Modes.Required},
-            { "forbidden", PFMXSharedIPad.Modes.Forbidden},
-            { "ignored", PFMXSharedIPad.Modes.Ignored}
+            { "allowed", SharedIPad.Modes.Allowed},
+            { "required", SharedIPad.Modes.Required},
+            { "forbidden", SharedIPad.Modes.Forbidden},
+            { "ignored", SharedIPad.Modes.Ignored}
         };
 
         public enum Modes
@@ -37,7 +37,7 @@ namespace brireBex.Prototype
         /// Throws if pfmFragment is null. Unknown mode strings and non-bool channel values become
         /// null rather than errors.
         /// </summary>
-        public PFMXSharedIPad(Dictionary<string, object> pfmFragment)
+        public SharedIPad(Dictionary<string, object> pfmFragment)
         {
             if (pfmFragment.TryGetValue("pfmx_mode", out var modeString) && modeString is string stringMode && modeStringsMap.TryGetValue(stringMode, out var mode))
                 Mode = mode;
@@ -58,17 +58,17 @@ namespace brireBex.Prototype
         /// <summary>
         /// Nullable comparison treats two nulls as equal and a null as unequal to any value.
         /// </summary>
-        public bool Equals(PFMXSharedIPad other)
+        public bool Equals(SharedIPad other)
         {
             return (Mode == other.Mode) && (DeviceChannel == other.DeviceChannel) && (UserChannel == other.UserChannel);
         }
 
     public override bool Equals(object obj)
     {
-      if (!(obj is PFMXSharedIPad))
+      if (!(obj is SharedIPad))
         return false;
 
-      var rhs = (PFMXSharedIPad) obj;
+      var rhs = (SharedIPad) obj;
       return Equals(rhs);
     }
 
@@ -78,12 +78,12 @@ namespace brireBex.Prototype
       return (Mode, DeviceChannel, UserChannel).GetHashCode();
     }
 
-    public static bool operator ==(PFMXSharedIPad lhs, PFMXSharedIPad rhs)
+    public static bool operator ==(SharedIPad lhs, SharedIPad rhs)
     {
       return lhs.Equals(rhs);
     }
 
-    public static bool operator !=(PFMXSharedIPad lhs, PFMXSharedIPad rhs)
+    public static bool operator !=(SharedIPad lhs, SharedIPad rhs)
     {
       return !lhs.Equals(rhs);
     }

@@ -1,18 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace brireBex.Prototype
+namespace NORSANEX.Manifests
 {
     /// <summary>
     /// A requirement or exclusion built from a manifest dictionary, holding at least one target
     /// condition when made through NewConditionalPrototype.
     /// </summary>
-    public class PFMConditionalPrototype
+    public class Conditional
     {
         public enum Kinds
         {
-            Requirement,
-            Exclusion
+            RequireIfTrue,
+            ExclusionIfTrue
         }
         public enum RequireStatuses
         {
@@ -31,14 +31,14 @@ namespace brireBex.Prototype
         /// </summary>
         public bool ExclusionDisables { get; private set; }
 
-        public List<PFMTargetConditionPrototype> TargetConditions { get; private set; } = new List<PFMTargetConditionPrototype>();
+        public List<TargetCondition> TargetConditions { get; private set; } = new List<TargetCondition>();
 
-        private PFMConditionalPrototype() { }
-        private PFMConditionalPrototype(Dictionary<string, object> conditionDictionary, List<PFMTargetConditionPrototype> targetConditions, bool exclusion=false)
+        private Conditional() { }
+        private Conditional(Dictionary<string, object> conditionDictionary, List<TargetCondition> targetConditions, bool exclusion=false)
         {
             if (exclusion)
             {
-                Kind = Kinds.Exclusion;
+                Kind = Kinds.ExclusionIfTrue;
 
                 if (conditionDictionary.TryGetValue("pfm_cydatra_exclusion_disables", out object exclusionObject) && exclusionObject is bool value)
                 {
@@ -47,7 +47,7 @@ namespace brireBex.Prototype
             }
             else
             {
-                Kind = Kinds.Requirement;
+                Kind = Kinds.RequireIfTrue;
 
                 if (conditionDictionary.TryGetValue("pfm_require", out object requireObject) && requireObject is string optionsString)
                 {
@@ -71,14 +71,14 @@ namespace brireBex.Prototype
         /// Returns null when pfm_target_conditions is missing or not a list, or when none of its
         /// entries yields a valid target condition; non-dictionary entries are skipped.
         /// </summary>
-        public static PFMConditionalPrototype NewConditionalPrototype(Dictionary<string, object> conditionDictionary, bool exclusion = false)
+        public static Conditional NewConditionalPrototype(Dictionary<string, object> conditionDictionary, bool exclusion = false)
         {
             if (!conditionDictionary.TryGetValue("pfm_target_conditions", out object conditionsObject) || !(conditionsObject is List<object> conditionArray)) { return null; }
 
-            List<PFMTargetConditionPrototype> targetConditions = new List<PFMTargetConditionPrototype>();
+            List<TargetCondition> targetConditions = new List<TargetCondition>();
             foreach (var conditionObject in conditionArray.OfType<Dictionary<string, object>>())
             {
-                var targetCondition = PFMTargetConditionPrototype.NewTargetConditionPrototype(conditionObject);
+                var targetCondition = TargetCondition.NewTargetConditionPrototype(conditionObject);
                 if (targetCondition != null)
                 {
                     targetConditions.Add(targetCondition);
@@ -88,7 +88,7 @@ namespace brireBex.Prototype
 
 
 
-            return new PFMConditionalPrototype(conditionDictionary, targetConditions, exclusion);
+            return new Conditional(conditionDictionary, targetConditions, exclusion);
         }
 
         /// <summary>

@@ -1,42 +1,43 @@
 using System.Collections.Generic;
+using System.Collections.Immutable;
 
-namespace brireBex.Prototype
+namespace NORSANEX.Manifests
 {
     /// <summary>
     /// One condition on another key, read from a manifest dictionary. Each list or flag stays null
     /// when its key is absent or has the wrong type, so null means that test is not set.
     /// </summary>
-    public class PFMTargetConditionPrototype
+    public class TargetCondition
     {
-        public List<object> ContainsAny { get; private set; }
-        public List<object> NotContainsAny { get; private set; }
-        public List<object> RangeList { get; private set; }
-        public List<object> NotRangeList { get; private set; }
+        public ImmutableArray<object>? ContainsAny { get; private set; }
+        public ImmutableArray<object>? NotContainsAny { get; private set; }
+        public ImmutableArray<object>? RangeList { get; private set; }
+        public ImmutableArray<object>? NotRangeList { get; private set; }
         public bool? Present { get; private set; }
         public string TargetPath { get; private set; }
-        private PFMTargetConditionPrototype() { }
-        private PFMTargetConditionPrototype(string targetPath, Dictionary<string, object> dependencyDictionary)
+        private TargetCondition() { }
+        private TargetCondition(string targetPath, Dictionary<string, object> dependencyDictionary)
         {
             TargetPath = targetPath;
 
             if (dependencyDictionary.TryGetValue("pfm_contains_any", out object containsAnyObject) && containsAnyObject is List<object> containsAnyArray)
             {
-                ContainsAny = containsAnyArray;
+                ContainsAny = containsAnyArray.ToImmutableArray();
             }
 
             if (dependencyDictionary.TryGetValue("pfm_n_contains_any", out object notContainsAnyObject) && notContainsAnyObject is List<object> notContainsAnyArray)
             {
-                NotContainsAny = notContainsAnyArray;
+                NotContainsAny = notContainsAnyArray.ToImmutableArray();
             }
 
             if (dependencyDictionary.TryGetValue("pfm_range_list", out object rangeListObject) && rangeListObject is List<object> rangeList)
             {
-                RangeList = rangeList;
+                RangeList = rangeList.ToImmutableArray();
             }
 
             if (dependencyDictionary.TryGetValue("pfm_n_range_list", out object notRangeListObject) && notRangeListObject is List<object> notRangeList)
             {
-                NotRangeList = notRangeList;
+                NotRangeList = notRangeList.ToImmutableArray();
             }
 
             if (dependencyDictionary.TryGetValue("pfm_present", out object presentObject) && presentObject is bool present)
@@ -52,13 +53,13 @@ namespace brireBex.Prototype
         /// present. Only presence is checked, so a condition whose test keys all have the wrong
         /// type is still created with every test null.
         /// </summary>
-        public static PFMTargetConditionPrototype NewTargetConditionPrototype(Dictionary<string, object> conditionDictionary)
+        public static TargetCondition NewTargetConditionPrototype(Dictionary<string, object> conditionDictionary)
         {
             // "pfm_target"
             if (!conditionDictionary.TryGetValue("pfm_target", out var targetObject) || !(targetObject is string targetPath)) { return null; }
             if (!conditionDictionary.ContainsKey("pfm_contains_any") && !conditionDictionary.ContainsKey("pfm_n_contains_any") && !conditionDictionary.ContainsKey("pfm_range_list") && !conditionDictionary.ContainsKey("pfm_n_range_list") && !conditionDictionary.ContainsKey("pfm_present")) { return null; }
 
-            return new PFMTargetConditionPrototype(targetPath, conditionDictionary);
+            return new TargetCondition(targetPath, conditionDictionary);
         }
 
         /// <summary>
@@ -66,28 +67,28 @@ namespace brireBex.Prototype
         /// range lists; booleans, numbers and dates take no contains-any lists; any kind not listed
         /// passes.
         /// </summary>
-        public bool SupportsPreferenceType(PFMKeyPrototype.Kinds targetType)
+        public bool SupportsPreferenceType(KeySchema.DataTypes targetType)
         {
             switch (targetType)
             {
-                case PFMKeyPrototype.Kinds.dictionary:
+                case KeySchema.DataTypes.dictionary:
                     if (RangeList != null || NotRangeList != null || ContainsAny != null || NotContainsAny != null) { return false; }
                     return false;
 
-                case PFMKeyPrototype.Kinds.array:
+                case KeySchema.DataTypes.array:
                     if (RangeList != null || NotRangeList != null) { return false; }
                     break;
 
-                case PFMKeyPrototype.Kinds.boolean:
+                case KeySchema.DataTypes.boolean:
                     if (ContainsAny != null || NotContainsAny != null) { return false; }
                     break;
 
-                case PFMKeyPrototype.Kinds.integer:
-                case PFMKeyPrototype.Kinds.real:
+                case KeySchema.DataTypes.integer:
+                case KeySchema.DataTypes.real:
                     if (ContainsAny != null || NotContainsAny != null) { return false; }
                     break;
 
-                case PFMKeyPrototype.Kinds.date:
+                case KeySchema.DataTypes.date:
                     if (ContainsAny != null || NotContainsAny != null) { return false; }
                     break;
             }
