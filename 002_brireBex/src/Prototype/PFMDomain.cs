@@ -267,7 +267,7 @@ namespace brireBex.Prototype
 		{
 			if (!(ManifestBuilder.GetPFMTemplate() is NSDictionary template)) return null;
 			if (!(template.Get("pfm_subkeys") is NSArray commonKeys)) return null;
-			if (!(commonKeys.ToObject() is List<object> commonKeysBranched)) return null;
+			if (!(commonKeys.ToObject() is object[] commonKeysBranched)) return null;
 			
 			//We need to know what the "pfm_default" entry for PayloadIdentifier is supposed to be; when building
 			//a manifest normally this comes from the plist, but here we are building from the template

@@ -288,15 +288,15 @@ namespace brireBex.Settings_Objects {
 		/// </summary>
 		public bool Targeting( NORSANEX.Manifests.SupportedOSes.Models model ) {
 			switch ( model ) {
-				case NORSANEX.Manifests.SupportedOSes.Models.MacOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.macOS:
 					return TargetingMacOS;
 				case NORSANEX.Manifests.SupportedOSes.Models.iOS:
 					return TargetingIOS;
-				case NORSANEX.Manifests.SupportedOSes.Models.TvOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.tvOS:
 					return TargetingTvOS;
-				case NORSANEX.Manifests.SupportedOSes.Models.VisionOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.visionOS:
 					return TargetingVisionOS;
-				case NORSANEX.Manifests.SupportedOSes.Models.WatchOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.watchOS:
 					return TargetingWatchOS;
 			}
 
@@ -305,15 +305,15 @@ namespace brireBex.Settings_Objects {
 
 		public String MinimumVersion( NORSANEX.Manifests.SupportedOSes.Models model ) {
 			switch ( model ) {
-				case NORSANEX.Manifests.SupportedOSes.Models.MacOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.macOS:
 					return MacOSMin;
 				case NORSANEX.Manifests.SupportedOSes.Models.iOS:
 					return IOSMin;
-				case NORSANEX.Manifests.SupportedOSes.Models.TvOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.tvOS:
 					return TvOSMin;
-				case NORSANEX.Manifests.SupportedOSes.Models.VisionOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.visionOS:
 					return VisionOSMin;
-				case NORSANEX.Manifests.SupportedOSes.Models.WatchOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.watchOS:
 					return WatchOSMin;
 			}
 
@@ -322,15 +322,15 @@ namespace brireBex.Settings_Objects {
 		}
 		public String MaximumVersion( NORSANEX.Manifests.SupportedOSes.Models platform ) {
 			switch ( platform ) {
-				case NORSANEX.Manifests.SupportedOSes.Models.MacOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.macOS:
 					return MacOSMax;
 				case NORSANEX.Manifests.SupportedOSes.Models.iOS:
 					return IOSMax;
-				case NORSANEX.Manifests.SupportedOSes.Models.TvOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.tvOS:
 					return TvOSMax;
-				case NORSANEX.Manifests.SupportedOSes.Models.VisionOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.visionOS:
 					return VisionOSMax;
-				case NORSANEX.Manifests.SupportedOSes.Models.WatchOS:
+				case NORSANEX.Manifests.SupportedOSes.Models.watchOS:
 					return WatchOSMax;
 			}
 

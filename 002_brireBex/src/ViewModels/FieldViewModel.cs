@@ -1,3 +1,4 @@
+using brireBex.Field_Controllers;
 using brireBex.Model;
 using brireBex.Helpers;
 using brireBex.Settings_Objects;

@@ -48,7 +48,7 @@ namespace NORSANEX.Manifests.Serialization
         /// Integers become long, reals double, arrays List&lt;object&gt;, dictionaries
         /// Dictionary&lt;string, object&gt;, data byte[] and dates DateTime.
         /// </summary>
-        public static object FrameworkObject(NSObject plistObject) => plistObject switch
+        private static object FrameworkObject(NSObject plistObject) => plistObject switch
         {
             NSDictionary dictionary => dictionary.ToDictionary(pair => pair.Key, pair => FrameworkObject(pair.Value)),
             NSArray array => array.Select(FrameworkObject).ToList(),
