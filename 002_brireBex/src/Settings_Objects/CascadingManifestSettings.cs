@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static brireBex.Prototype.PFMDomain;
+using static NORSANEX.Manifests.SupportedOSes;
 
 namespace brireBex.Settings_Objects
 {
@@ -31,7 +31,7 @@ namespace brireBex.Settings_Objects
             return new CascadingManifestSettings
             {
                 supportedPlatforms = new HashSet<string>(
-                        Enum.GetNames(typeof(PossibleSupportedPlatforms)).ToList().ConvertAll<string>(capitalized => capitalized.ToLower()))
+                        Enum.GetNames(typeof(Models)).ToList().ConvertAll<string>(capitalized => capitalized.ToLower()))
             };
         }
 

@@ -3,21 +3,41 @@ using System.Collections.Generic;
 using System.Linq;
 using brireBex;
 using brireBex.Settings_Objects;
+using Settings_Objects = brireBex.Settings_Objects;
 
-namespace brireBex.Prototype
+namespace NORSANEX.Manifests
 {
 	/// <summary>
 	/// Converts a manifest in the third-party format into the extended format by renaming known
 	/// keys, turning segments into groups and converting subkeys recursively. Keys not handled here
 	/// are dropped unless they are in the payload vocabulary.
 	/// </summary>
-	internal class PFMThirdPartyExtended
+	public static class ThirdPartyManifest
 	{
+		private static readonly HashSet<string> ThirdPartyExtendedMarkers = new HashSet<string>
+		{
+			"pfm_unique", "pfm_icon", "pfm_platforms", "pfm_n_platforms", "pfm_supervised", "pfm_segments", "pfm_range_list_titles",
+			"pfm_excluded", "pfm_allowed_file_types", "pfm_description_reference", "pfm_value_placeholder", "pfm_type_input",
+			"pfm_macos_min", "pfm_macos_deprecated", "pfm_macos_max", "pfm_ios_min", "pfm_ios_deprecated", "pfm_ios_max",
+			"pfm_tvos_min", "pfm_tvos_deprecated", "pfm_tvos_max"
+		};
+
+		/// <summary>
+		/// True when the manifest or any of its subkeys holds a key of the third-party format that
+		/// ConvertToCydaTra renames.
+		/// </summary>
+		public static bool ContainsThirdPartyExtendedMarkers(Dictionary<string, object> manifest)
+		{
+			return manifest.Keys.Any(ThirdPartyExtendedMarkers.Contains)
+				|| (manifest.TryGetValue("pfm_subkeys", out object subkeys) && subkeys is List<object> subkeysList
+					&& subkeysList.OfType<Dictionary<string, object>>().Any(ContainsThirdPartyExtendedMarkers));
+		}
+
 		/// <summary>
 		/// Returns a new dictionary and never writes to the input. When there is no usable
 		/// "pfm_subkeys" list, the result has no "pfm_subkeys" key at all.
 		/// </summary>
-		public static Dictionary<string, object> ConvertManifest(Dictionary<string, object> manifest)
+		public static Dictionary<string, object> ConvertToCydaTra(Dictionary<string, object> manifest)
 		{
 			// Create a mutable copy that we will finish with
 			Dictionary<string, object> convertedManifest = new Dictionary<string, object>();
@@ -200,7 +220,7 @@ namespace brireBex.Prototype
 		/// Converts each dictionary entry and recurses into nested "pfm_subkeys" with the same
 		/// platform settings. Entries that are not dictionaries are dropped.
 		/// </summary>
-		public static List<object> ConvertSubkeys(List<object> subkeys, Settings_Objects.CascadingManifestSettings cascadingManifestSettings)
+		internal static List<object> ConvertSubkeys(List<object> subkeys, Settings_Objects.CascadingManifestSettings cascadingManifestSettings)
 		{
 			// Create mutable copy that we will finish with
 			List<object> convertedSubkeys = new List<object>();
