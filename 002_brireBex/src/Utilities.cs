@@ -6,10 +6,11 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
+using NORSANEX.AttributedString;
 
 namespace brireBex
 {
-    class Utilities
+    static class Utilities
     {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         struct SHFILEOPSTRUCT
@@ -328,6 +329,25 @@ namespace brireBex
                 }
             }
             return resultSpan;
+        }
+
+        /// <summary>
+        /// The attributed form of GetOxfordCommaSpan: the items keep their attributes, the commas
+        /// and the connector have none.
+        /// </summary>
+        public static AttributedString OxfordCommaJoin(this List<AttributedString> items, string connector)
+        {
+            string localizedConnector = Utilities.GetLocalizedOxfordCommadConnector(connector);
+            var result = new AttributedString("");
+            for (int index = 0; index < items.Count; index++)
+            {
+                if (index > 0)
+                {
+                    result.Append(index <= items.Count - 2 ? ", " : items.Count > 2 ? $", {localizedConnector} " : $" {localizedConnector} ");
+                }
+                result.Append(items[index]);
+            }
+            return result;
         }
 
         public enum ComparisonResult
