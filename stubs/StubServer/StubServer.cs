@@ -16,6 +16,7 @@ namespace StubServer
         static readonly List<(string Path, Action<HttpListenerContext, string, string> Handle)> Routes = new()
         {
             ("/itunes/", ItunesSearchRoute.Handle),
+            ("/github/", GitHubArchiveRoute.Handle),
         };
 
         readonly HttpListener listener = new();

@@ -45,21 +45,40 @@ namespace NORSANEX.Manifests.Serialization
         }
 
         /// <summary>
-        /// Integers become long, reals double, arrays List&lt;object&gt;, dictionaries
+        /// Integers become long (int where they fit, when narrowing, as the third-party converter
+        /// expects), reals double, arrays List&lt;object&gt;, dictionaries
         /// Dictionary&lt;string, object&gt;, data byte[] and dates DateTime.
         /// </summary>
-        private static object FrameworkObject(NSObject plistObject) => plistObject switch
+        internal static object FrameworkObject(NSObject plistObject, bool narrowIntegers = false) => plistObject switch
         {
-            NSDictionary dictionary => dictionary.ToDictionary(pair => pair.Key, pair => FrameworkObject(pair.Value)),
-            NSArray array => array.Select(FrameworkObject).ToList(),
+            NSDictionary dictionary => dictionary.ToDictionary(pair => pair.Key, pair => FrameworkObject(pair.Value, narrowIntegers)),
+            NSArray array => array.Select(item => FrameworkObject(item, narrowIntegers)).ToList(),
             NSNumber number when number.isBoolean() => number.ToBool(),
-            NSNumber number when number.isInteger() => number.ToLong(),
+            NSNumber number when number.isInteger() => narrowIntegers && number.ToLong() is >= int.MinValue and <= int.MaxValue ? (object)number.ToInt() : number.ToLong(),
             NSNumber number => number.ToDouble(),
             NSString text => text.Content,
             NSData data => data.Bytes,
             NSDate date => date.Date,
             null => null,
             _ => plistObject.ToObject()
+        };
+
+        /// <summary>
+        /// The reverse of FrameworkObject for writing: any list or set becomes an array; null
+        /// entries of dictionaries are left out.
+        /// </summary>
+        internal static NSObject PlistObject(object value) => value switch
+        {
+            bool boolean => new NSNumber(boolean),
+            int integer => new NSNumber(integer),
+            long integer => new NSNumber(integer),
+            double real => new NSNumber(real),
+            string text => new NSString(text),
+            byte[] data => new NSData(data),
+            DateTime date => new NSDate(date),
+            IDictionary<string, object> dictionary => dictionary.Where(pair => pair.Value != null).Aggregate(new NSDictionary(), (plist, pair) => { plist[pair.Key] = PlistObject(pair.Value); return plist; }),
+            System.Collections.IEnumerable list => new NSArray(list.Cast<object>().Select(PlistObject).ToArray()),
+            _ => NSObject.Wrap(value)
         };
 
         private static Manifest ManifestFromDictionary(Dictionary<string, object> dictionary)
