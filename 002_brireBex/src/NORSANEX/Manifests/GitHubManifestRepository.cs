@@ -20,7 +20,8 @@ namespace NORSANEX.Manifests
 
         /// <summary>
         /// Where branch archives are downloaded from: "&lt;owner&gt;/&lt;repository&gt;/archive/refs/heads/&lt;branch&gt;.zip"
-        /// below it. The app sets it from the setting gitHubDownloadAddress.
+        /// below it. The app sets it from the setting gitHubDownloadAddress, so that runs can use
+        /// a stand-in.
         /// </summary>
         public static Uri DownloadAddress = new Uri("https://github.com/");
 
@@ -99,7 +100,7 @@ namespace NORSANEX.Manifests
             if (!IsAddressValid(RepositoryAddress.AbsoluteUri)) throw new RepositoryAddressIsInvalidException();
             if (!IsBranchNameValid(Branch)) throw new RepositoryBranchNameIsInvalidException();
             var ownerAndRepository = RepositoryAddress.AbsolutePath.Trim('/');
-            if (!Uri.TryCreate(DownloadAddress, $"{ownerAndRepository}/archive/refs/heads/{Branch}.zip", out var archiveUri)) throw new RepositoryNoGitHubIndexUriException();
+            if (!Uri.TryCreate($"{DownloadAddress?.AbsoluteUri.TrimEnd('/')}/{ownerAndRepository}/archive/refs/heads/{Branch}.zip", UriKind.Absolute, out var archiveUri)) throw new RepositoryNoGitHubIndexUriException();
 
             using var client = new HttpClient { Timeout = DownloadTimeout };
             HttpResponseMessage response;
