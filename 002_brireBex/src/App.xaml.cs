@@ -209,6 +209,8 @@ namespace brireBex
 			
 			// Must exist before the main repository is chosen, because that step falls back to it.
 			BundledManifestRepository = new BundledManifestRepository(PFMDomainManager.BundlePFMFileDirectoryUri());
+			// Branch archives come from this address (GitHub's by default, a stand-in in runs and tests).
+			GitHubManifestRepository.DownloadAddress = new Uri(Settings.Default.gitHubDownloadAddress);
 
 			// This must finish before cleanup. The keep list is built from the repositories set
 			// here, so an earlier cleanup would delete the caches of the repositories in use.

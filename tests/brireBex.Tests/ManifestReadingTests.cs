@@ -172,6 +172,19 @@ namespace brireBex.Tests
             Assert.False(containsCondition.SupportsPreferenceType(KeySchema.DataTypes.date));
         }
 
+        // Integers arrive boxed as long from manifests and as int from JSON; both compare by value.
+        [Fact]
+        public void TryGetInt64TakesIntegralValuesThatFit()
+        {
+            Assert.True(((object)7).TryGetInt64(out var fromInt));
+            Assert.Equal(7L, fromInt);
+            Assert.True(((object)(ulong)long.MaxValue).TryGetInt64(out _));
+            Assert.False(((object)ulong.MaxValue).TryGetInt64(out _));
+            Assert.False(((object)7.0).TryGetInt64(out _));
+            Assert.False(((object)"7").TryGetInt64(out _));
+            Assert.False(((object)null).TryGetInt64(out _));
+        }
+
         [Fact]
         public void DomainTemplateReadsAsAManifestOfTheCommonPayloadKeys()
         {

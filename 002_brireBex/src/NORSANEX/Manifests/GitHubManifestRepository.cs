@@ -25,7 +25,7 @@ namespace NORSANEX.Manifests
         /// </summary>
         public static Uri DownloadAddress = new Uri("https://github.com/");
 
-        public static TimeSpan DownloadTimeout = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan DownloadTimeout = TimeSpan.FromSeconds(60);
 
         private const string LastUpdatesFileName = "LastUpdates.json";
 
