@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using NORSANEX.Manifests;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace brireBex.Tests
@@ -29,7 +30,7 @@ namespace brireBex.Tests
         }
 
         [Fact]
-        public void FolderWithoutGeneralManifestIsNotReady()
+        public async Task FolderWithoutGeneralManifestIsNotReady()
         {
             var directory = Directory.CreateTempSubdirectory();
             try
@@ -41,7 +42,7 @@ namespace brireBex.Tests
 
                 var written = new DateTime(2020, 5, 1, 12, 0, 0, DateTimeKind.Utc);
                 File.SetLastWriteTimeUtc(Path.Combine(directory.FullName, "com.apple.loginwindow.plist"), written);
-                Assert.Equal(written, repository.FindMostRecentModificationDate().Result);
+                Assert.Equal(written, await repository.FindMostRecentModificationDate());
 
                 Assert.Empty(new BundledManifestRepository(new Uri(Path.Combine(directory.FullName, "missing"))).EnumerateStandardizedManifests());
             }

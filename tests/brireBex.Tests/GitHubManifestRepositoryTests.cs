@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using NORSANEX.Manifests;
 using Xunit;
 
@@ -40,14 +41,14 @@ namespace brireBex.Tests
         // second check after one manifest changed reports just that one, and the last updates
         // are kept for a new repository object on the same storage.
         [Fact]
-        public void CheckDownloadsBranchAndReportsChanges()
+        public async Task CheckDownloadsBranchAndReportsChanges()
         {
             LocalManifestRepositoryTests.WriteThirdPartyManifests(Served("feature/x"));
             var repository = Repository("feature/x");
             var changes = new List<string>();
             repository.Status.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
 
-            repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None).Wait();
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
 
             Assert.Empty(repository.Status.Exceptions);
             Assert.True(repository.IsReady);
@@ -59,7 +60,7 @@ namespace brireBex.Tests
             Assert.False(Directory.Exists(Path.Combine(root.FullName, "storage", "feature/x", "Download")));
 
             LocalManifestRepositoryTests.WriteThirdPartyManifests(Served("feature/x"), modeTitle: "Zwei");
-            repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None).Wait();
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
 
             var updated = Assert.Single(repository.Status.LastResults.Values);
             Assert.Equal("com.example.thirdparty", updated.Domain);
@@ -72,17 +73,17 @@ namespace brireBex.Tests
             Assert.True(lastUpdates.UpdateTime > DateTime.Now.AddMinutes(-5));
 
             File.Delete(Path.Combine(Served("feature/x"), "Manifests", "com.example.thirdparty.plist"));
-            repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None).Wait();
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
             Assert.Equal(UpdateResultsItem.Kinds.Removed, Assert.Single(repository.Status.LastResults.Values).Kind);
             Assert.Single(repository.EnumerateStandardizedManifests());
         }
 
         [Fact]
-        public void UnknownBranchIsNotFoundAndInvalid()
+        public async Task UnknownBranchIsNotFoundAndInvalid()
         {
             var repository = Repository("missing");
 
-            repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None).Wait();
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
 
             Assert.IsType<RepositoryGitHubCouldNotFindException>(Assert.Single(repository.Status.Exceptions));
             Assert.Equal(GitHubRepositoryStatus.ValidationStatuses.Invalid, repository.Status.ValidationStatus);

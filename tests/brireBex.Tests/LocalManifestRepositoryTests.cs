@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Claunia.PropertyList;
 using NORSANEX.Manifests;
 using NORSANEX.Manifests.Serialization;
@@ -56,13 +57,13 @@ namespace brireBex.Tests
         // ones: General as domain "", groups from segments, platforms inverted per key, pretty
         // titles, renamed flags, hidden payload keys without placeholder defaults.
         [Fact]
-        public void FolderStandardizesIntoStorage()
+        public async Task FolderStandardizesIntoStorage()
         {
             WriteThirdPartyManifests(Source);
             var repository = new LocalManifestRepository(Storage, new Uri(Source)) { StandardizationSettings = new StandardizationSettings { HidePayloadTopLevelKeys = true, ScrubThirdPartyPlaceholders = true, SortOrder = new List<string> { "", "com.apple.a, com.example.thirdparty" } } };
 
             Assert.True(UpdatingManifestRepository.CheckManifestDirectoryPathIsReady(Source));
-            repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None).Wait();
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
 
             Assert.Empty(repository.Status.Exceptions);
             Assert.True(repository.IsReady);
@@ -92,28 +93,28 @@ namespace brireBex.Tests
 
         // Each unusable folder reports its own exception and leaves the repository not ready.
         [Fact]
-        public void UnusableFoldersReportTheirExceptions()
+        public async Task UnusableFoldersReportTheirExceptions()
         {
-            void AssertCheckFails<T>(string folder)
+            async Task AssertCheckFails<T>(string folder)
             {
                 var repository = new LocalManifestRepository(Storage, new Uri(folder));
-                repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None).Wait();
+                await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
                 Assert.IsType<T>(Assert.Single(repository.Status.Exceptions));
                 Assert.False(repository.IsReady);
                 Assert.False(repository.Status.IsCheckingForUpdates);
                 Assert.False(UpdatingManifestRepository.CheckManifestDirectoryPathIsReady(folder));
             }
 
-            AssertCheckFails<RepositoryOriginalFolderDoesNotExistException>(Path.Combine(root.FullName, "missing"));
-            AssertCheckFails<RepositoryOriginalFolderEmptyException>(Directory.CreateDirectory(Path.Combine(root.FullName, "empty")).FullName);
+            await AssertCheckFails<RepositoryOriginalFolderDoesNotExistException>(Path.Combine(root.FullName, "missing"));
+            await AssertCheckFails<RepositoryOriginalFolderEmptyException>(Directory.CreateDirectory(Path.Combine(root.FullName, "empty")).FullName);
 
             var noManifests = Directory.CreateDirectory(Path.Combine(root.FullName, "noManifests")).FullName;
             File.WriteAllText(Path.Combine(noManifests, "broken.plist"), "<plist><dict>");
-            AssertCheckFails<RepositoryNoStandardizedManifestsException>(noManifests);
+            await AssertCheckFails<RepositoryNoStandardizedManifestsException>(noManifests);
 
             WriteThirdPartyManifests(Source);
             File.Delete(Path.Combine(Source, "Manifests", "Configuration.plist"));
-            AssertCheckFails<RepositoryNoGeneralConfigurationManifestException>(Source);
+            await AssertCheckFails<RepositoryNoGeneralConfigurationManifestException>(Source);
         }
     }
 }

@@ -106,7 +106,7 @@ namespace NORSANEX.Manifests
             HttpResponseMessage response;
             try
             {
-                response = await client.GetAsync(archiveUri, cancellationToken);
+                response = await client.GetAsync(archiveUri, cancellationToken).ConfigureAwait(false);
             }
             catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
             {
@@ -125,7 +125,7 @@ namespace NORSANEX.Manifests
                 CleanUpSource();
                 try
                 {
-                    using var archive = new ZipArchive(await response.Content.ReadAsStreamAsync(cancellationToken));
+                    using var archive = new ZipArchive(await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false));
                     archive.ExtractToDirectory(DownloadDirectory);
                 }
                 catch (InvalidDataException exception)

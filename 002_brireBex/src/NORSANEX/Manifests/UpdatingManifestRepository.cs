@@ -60,15 +60,15 @@ namespace NORSANEX.Manifests
         /// </summary>
         public async Task CheckForUpdatesAndUpdateAsync(CancellationToken cancellationToken)
         {
-            await checkLock.WaitAsync();
+            await checkLock.WaitAsync().ConfigureAwait(false);
             checkCancellation = new CancellationTokenSource();
             using var linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, checkCancellation.Token);
             try
             {
                 Status.Exceptions.Clear();
                 Status.IsCheckingForUpdates = true;
-                var sourceDirectory = await FetchSourceDirectoryAsync(linkedCancellation.Token);
-                var results = await Task.Run(() => Update(sourceDirectory, linkedCancellation.Token));
+                var sourceDirectory = await FetchSourceDirectoryAsync(linkedCancellation.Token).ConfigureAwait(false);
+                var results = await Task.Run(() => Update(sourceDirectory, linkedCancellation.Token)).ConfigureAwait(false);
                 CheckSucceeded(results);
                 Status.LastResults = results;
             }
