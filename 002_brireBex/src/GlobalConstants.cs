@@ -52,12 +52,26 @@ namespace brireBex
 			public static string PayloadType = "PayloadType";
 			public static string PayloadUUID = "PayloadUUID";
 			public static string PayloadVersion = "PayloadVersion";
+			/// <summary>
+			/// Not a key of every payload, so it stays out of AllCases.
+			/// </summary>
+			public static string PayloadContent = "PayloadContent";
 
 			/// <summary>
 			/// Kept in the same order as the fields above, so new common keys must be added in both
 			/// places.
 			/// </summary>
 			public static List<string> AllCases = new List<string>() { PayloadDescription, PayloadDisplayName, PayloadIdentifier, PayloadOrganization, PayloadType, PayloadUUID, PayloadVersion };
+		}
+
+		/// <summary>
+		/// Key names inside a managed preferences (MCX) mode dictionary. Constants, so they can
+		/// initialize const locals.
+		/// </summary>
+		public struct ManagedClientPreferences
+		{
+			public const string PreferenceSettings = "mcx_preference_settings";
+			public const string MCXDataTimestamp = "mcx_data_timestamp";
 		}
 
 		public struct CydaTraExtendedPFMPayloadKeys

@@ -9,7 +9,7 @@ using NORSANEX.ModernFileDialogs;
 using NORSANEX.ModernFileDialogs.Controls;
 using DevKit;
 using brireBex.Model;
-using brireBex.SigningAndEncryption.SigningServices;
+using static brireBex.SigningAndEncryption.SigningServices;
 using brireBex.View_Models;
 using brireBex.Helpers;
 
@@ -410,7 +410,7 @@ namespace brireBex
 				// with a bad-name result rather than reopening the dialog.
 				if (saveFileDialog.FileName == "" || !Uri.TryCreate(saveFileDialog.FileName, UriKind.Absolute, out var uri))
 				{
-					Alert.Box.Error(Properties.WindowsStrings.SaveFailedBadName_Error_Info, Properties.WindowsStrings.SaveFailedBadName_Error_Title);
+					DevKit.Alert.Box.Error(Properties.WindowsStrings.SaveFailedBadName_Error_Info, Properties.WindowsStrings.SaveFailedBadName_Error_Title);
 					result = SaveResult.FailedBadFileName;
 					break;
 				}
@@ -428,7 +428,7 @@ namespace brireBex
 				if (descriptor is SigningIdentityDescriptor _descriptor && !_descriptor.IsInstalled)
 				{
 					// If the selected identity got uninstalled since this Save Panel was invoked, tell the user and show the dialog again.
-					Alert.Box.Error(Properties.MainStrings.SigningIdentityNotAvailable_ProfileDocument_Info, Properties.MainStrings.SigningIdentityNotAvailable_ProfileDocument_Title);
+					DevKit.Alert.Box.Error(Properties.MainStrings.SigningIdentityNotAvailable_ProfileDocument_Info, Properties.MainStrings.SigningIdentityNotAvailable_ProfileDocument_Title);
 					// Going back to the loop top builds a fresh dialog and calls PrepareSavePanel
 					// again, so the identity list is rebuilt from what is installed now.
 					continue;
@@ -566,7 +566,7 @@ namespace brireBex
 		protected virtual SaveResult DisplaySaveErrorAndReturnResult(Error error)
 		{
 			// A signing cancel is treated as a user cancel, with no alert.
-			if (error.exceptionSource is SigningError signingError && signingError.ErrorCode == SigningError.ErrorCodes.Cancelled)
+			if (error.exceptionSource is SigningError signingError && signingError.ErrorCode == SigningError.Code.UserDenied)
 			{
 				return SaveResult.Canceled;
 			}
@@ -587,7 +587,7 @@ namespace brireBex
 				result = SaveResult.FailedUnknown;
 			}
 
-			Alert.Box.Error(message, Properties.WindowsStrings.SaveFailedUnknown_Error_Title);
+			DevKit.Alert.Box.Error(message, Properties.WindowsStrings.SaveFailedUnknown_Error_Title);
 			return result;
 		}
 		#endregion

@@ -9,7 +9,7 @@ using System.Windows.Media.Imaging;
 
 namespace brireBex
 {
-    class Utilities
+    static class Utilities
     {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         struct SHFILEOPSTRUCT
@@ -365,6 +365,22 @@ namespace brireBex
                 }
             }
             return ComparisonResult.OrderedSame;
+        }
+
+        /// <summary>
+        /// A directory URI ends in a slash, so relative URIs resolve inside the directory.
+        /// </summary>
+        public static Uri FastenDirectoryUri(this Uri uri)
+        {
+            return uri.AbsoluteUri.EndsWith("/") ? uri : new Uri(uri.AbsoluteUri + "/");
+        }
+
+        public static Uri UriByAppendingQueryParameter(this Uri uri, string name, string value)
+        {
+            var uriBuilder = new UriBuilder(uri);
+            var parameter = Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value);
+            uriBuilder.Query = string.IsNullOrEmpty(uriBuilder.Query) ? parameter : uriBuilder.Query.Substring(1) + "&" + parameter;
+            return uriBuilder.Uri;
         }
 
         public static string GetFolderPath(string path) {

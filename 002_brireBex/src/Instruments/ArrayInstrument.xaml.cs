@@ -381,7 +381,7 @@ public partial class ArrayInstrument : Instrument
             catch (CustomPlistInstrument.CustomPlistInstrumentException exception)
             {
                 // If loading fails, an alert is shown and no row is added.
-                Alert.Box.Error(exception.Message, WindowsStrings.SaveFailedBadName_Error_Title);
+                DevKit.Alert.Box.Error(exception.Message, WindowsStrings.SaveFailedBadName_Error_Title);
                 return;
             }
 		}

@@ -621,14 +621,14 @@ namespace brireBex.Model {
                     RemovePayload(payload);
                 }
 
-                Payload newPayload = new Payload(newPayloadDomain, this, resolvedDictionary, sortKeys: true);
+                Payload newPayload = new Payload(newPayloadDomain, this, resolvedDictionary, addMissingCommonKeys: true);
                 ReplacePayload(payloadToBeReplaced, newPayload);
                 error = PlistImportErrors.NoError;
                 return (newPayload, resetUUID);
 
             } else {
 
-                var newPayload = new Payload(newPayloadDomain, this, resolvedDictionary, sortKeys: true);
+                var newPayload = new Payload(newPayloadDomain, this, resolvedDictionary, addMissingCommonKeys: true);
                 AddPayload(newPayload);
 
                 error = PlistImportErrors.NoError;

@@ -27,6 +27,14 @@ namespace brireBex.Model
 			this.IssuerDistinguishedName = issuerDistinguishedName;
 		}
 
+		/// <summary>
+		/// For an identity known only by its stored numbers: not installed, so it is picked again on
+		/// save.
+		/// </summary>
+		public SigningIdentityDescriptor(string thumbprint, string serialNumber) : this(thumbprint, serialNumber, null, null, false, false)
+		{
+		}
+
 		public bool Equals(SigningIdentityDescriptor other)
 		{
 			if ((object)other == null)

@@ -374,7 +374,7 @@ namespace brireBex.Sections
 
                 if (newPayload == null)
                 {
-                    Alert.Box.Error(MainStrings.FileIncompatible_Error_Info, MainStrings.FileIncompatible_Error_Title);
+                    DevKit.Alert.Box.Error(MainStrings.FileIncompatible_Error_Info, MainStrings.FileIncompatible_Error_Title);
                     return false;
                 }
             }

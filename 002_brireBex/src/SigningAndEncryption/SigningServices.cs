@@ -17,7 +17,8 @@ namespace brireBex.SigningAndEncryption {
                 UserDenied,
                 IdentityNotFound,
                 EncoderCreationFailed,
-                EncodingFailed
+                EncodingFailed,
+                Unknown
             }
 
             public Code ErrorCode { get; }
