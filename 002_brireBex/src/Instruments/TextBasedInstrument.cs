@@ -319,7 +319,7 @@ namespace brireBex.Instruments {
 				return;
 			}
 			// An optional key without a value placeholder gets no hint text at all.
-			if (preferenceKey.Prototype.ValuePlaceholder == null && preferenceKey.RequirementType == CFPreferencesSourceEntry.Requirementtypes.optional) {
+			if (preferenceKey.Prototype.ValuePlaceholder == null && preferenceKey.RequirementType == PreferenceKey.RequirementTypes.None) {
 				FullPlaceholderString = null;
 				return;
 			}

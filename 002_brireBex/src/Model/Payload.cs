@@ -314,7 +314,7 @@ namespace brireBex.Model
         {
             foreach (var preferenceKey in preferenceKeyArray)
             {
-                if (preferenceKey.Prototype.ConditionalPrototypes is List<Conditional> conditionalPrototypes)
+                if (preferenceKey.Prototype.ConditionalPrototypes is List<NORSANEX.Manifests.Conditional> conditionalPrototypes)
                 {
                     Dictionary<String, PreferenceKey> dictionary = new Dictionary<String, PreferenceKey>();
 

@@ -1,5 +1,6 @@
 using brireBex.Model;
 using brireBex.Helpers;
+using brireBex.Field_Controllers;
 using brireBex.Settings_Objects;
 using System.Collections.Generic;
 using System.ComponentModel;

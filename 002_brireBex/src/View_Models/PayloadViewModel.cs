@@ -7,7 +7,7 @@ using Claunia.PropertyList;
 using Functional;
 using NORSANEX.Manifests;
 using NORSANEX.Manifests.Extensions;
-using NORSANEX.Manifests.SupportedOSes;
+using static NORSANEX.Manifests.SupportedOSes;
 using brireBex.Model;
 using brireBex.Prototype;
 using Payload = brireBex.Model.Payload;

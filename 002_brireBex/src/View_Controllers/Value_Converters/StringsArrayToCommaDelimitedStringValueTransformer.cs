@@ -73,7 +73,7 @@ namespace brireBex.View_Controllers.Value_Converters
 				{
 					PreferenceKey fragmentKey = new PreferenceKey(prototype: stringAssemblyPrototype,
 						value: fragment,
-						parent: RootPreferenceKey);
+						parentKey: RootPreferenceKey);
 
 					bindingList.Add(fragmentKey);
 				}
