@@ -1,4 +1,3 @@
-using AttributedString.WPF;
 using NORSANEX;
 using CydaTra;
 using brireBex.Helpers;

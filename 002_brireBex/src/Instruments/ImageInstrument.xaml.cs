@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using NORSANEX.ModernFileDialogs;
 using DevKit;
-using brireBex.Extensions.General.SWIFT_array_helpers;
 using brireBex.Model;
 using brireBex.Properties;
 

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using brireBex.Extensions.General.SWIFT_array_helpers;
 using brireBex.Model;
 
 namespace brireBex.Instruments

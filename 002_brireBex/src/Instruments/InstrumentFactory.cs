@@ -1,5 +1,4 @@
 using System;
-using brireBex.Extensions.General;
 using brireBex.Prototype;
 
 namespace brireBex.Instruments

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Manifest_Operations;
 
 namespace brireBex.Settings_Objects {
     /// <summary>
