@@ -203,7 +203,7 @@ namespace brireBex
 			if (Updater.ShouldSelfUpdate())
 			{
 				// Set updater URL
-				Updater.Shared.Setup("https://downloads.example/profile-editor-windows-appcast.xml");
+				Updater.Shared.Setup(Settings.Default.updateFeedAddress);
 				Updater.Shared.InstallerArguments = "/SP- /silent /noicons";
 			}
 			

@@ -530,6 +530,9 @@ namespace brireBex.Properties {
             }
         }
         
+        /// <summary>
+        ///   The update feed's address; a run or test points it at a stand-in on this machine.
+        /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://downloads.example/profile-editor-windows-appcast.xml")]
@@ -542,6 +545,10 @@ namespace brireBex.Properties {
             }
         }
         
+        /// <summary>
+        ///   Base address of manifest repository archive downloads; a run or test points it at a stand-in
+        ///   on this machine.
+        /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://github.com")]
