@@ -39,5 +39,17 @@ namespace brireBex.Tests
             title.AddAttributes(mark, 5, 1);
             Assert.Equal(new[] { "ab", "c+mark", "d=code+mark", "e=code", "f=code+mark" }, Describe(title));
         }
+
+        // The info panel's allowed-values line: items keep their attributes, the connectors are plain.
+        [Fact]
+        public void OxfordCommaJoinOfOneTwoAndThreeItems()
+        {
+            string Join(params string[] items) => string.Join("|", items.Select(item => new AttributedString(item, code)).ToList()
+                .OxfordCommaJoin(brireBex.Properties.MainStrings.And_OxfordCommaTermSeries_label).Runs
+                .Select(run => run.Text + (run.Attributes.Count > 0 ? "=code" : "")));
+            Assert.Equal("a=code", Join("a"));
+            Assert.Equal("a=code| and |b=code", Join("a", "b"));
+            Assert.Equal("a=code|, |b=code|, and |c=code", Join("a", "b", "c"));
+        }
     }
 }

@@ -546,6 +546,21 @@ namespace brireBex.Properties {
         }
         
         /// <summary>
+        ///   Address of the app store's search; a run or test points it at a stand-in on this machine.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://itunes.apple.com/search")]
+        public string itunesSearchAddress {
+            get {
+                return ((string)(this["itunesSearchAddress"]));
+            }
+            set {
+                this["itunesSearchAddress"] = value;
+            }
+        }
+        
+        /// <summary>
         ///   Base address of manifest repository archive downloads; a run or test points it at a stand-in
         ///   on this machine.
         /// </summary>
