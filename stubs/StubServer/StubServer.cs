@@ -15,6 +15,7 @@ namespace StubServer
         // Each outside service is one route: a path prefix and the handler that answers below it.
         static readonly List<(string Path, Action<HttpListenerContext, string, string> Handle)> Routes = new()
         {
+            ("/updates/", UpdatesRoute.Handle),
         };
 
         readonly HttpListener listener = new();
