@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows;
 using BetterDP;
 using ViewKit;
+using Window = System.Windows.Window;
 
 namespace DevKit.Alert
 {
@@ -41,7 +42,13 @@ namespace DevKit.Alert
         /// Blocks until a button is pressed and returns which slot was pressed, not the button's
         /// label.
         /// </summary>
-        public static Response Show(string message, string title, AlertStyle style, IEnumerable<string> buttons, Window owner)
+        public static Response Show(string message, string title, AlertStyle style, IEnumerable<string> buttons, Window owner) => Show(message, title, style, buttons, owner, null).Item1;
+        /// <summary>
+        /// Shows a "don't show again" check box labelled suppressionLabel and returns, with the
+        /// pressed slot, whether it was checked.
+        /// </summary>
+        public static (Response, bool) Info(string message, string title, IEnumerable<string> buttons, Window owner, string suppressionLabel) => Show(message, title, AlertStyle.Info, buttons, owner, suppressionLabel);
+        private static (Response, bool) Show(string message, string title, AlertStyle style, IEnumerable<string> buttons, Window owner, string suppressionLabel)
         {
             if (title == null || title.Length == 0)
             {
@@ -56,7 +63,7 @@ namespace DevKit.Alert
             }
             // Starts with the entry assembly's icon. The error and warning styles then replace it
             // with their own icon.
-            var window = new Box { Title = title, Message = message, AlertStyle = style, Owner = owner, Icon = System.Reflection.Assembly.GetEntryAssembly()?.Icon()};
+            var window = new Box { Title = title, Message = message, AlertStyle = style, Owner = owner, Icon = System.Reflection.Assembly.GetEntryAssembly()?.Icon(), SuppressionLabel = suppressionLabel };
 
             if (style == AlertStyle.Error)
                 window.Icon = Properties.Resources.AlertError.ToImageSource();
@@ -90,14 +97,16 @@ namespace DevKit.Alert
             // nothing to press.
             if (window.Button1 == null || window.Button1.Length == 0)
                 window.Button1 = L10N.Localize("OK_UserReply", null);
-            return window.RunModal();
+            return (window.RunModal(), window.Suppressed);
         }
 
-        [DP] public string Message { get; set; }
-        [DP] public AlertStyle AlertStyle { get; set; }
-        [DP] public string Button1 { get; set; }
-        [DP] public string Button2 { get; set; }
-        [DP] public string Button3 { get; set; }
+        [DP] public string Message { get => Get<string>(); set => Set(value); }
+        [DP] public AlertStyle AlertStyle { get => Get<AlertStyle>(); set => Set(value); }
+        [DP] public string Button1 { get => Get<string>(); set => Set(value); }
+        [DP] public string Button2 { get => Get<string>(); set => Set(value); }
+        [DP] public string Button3 { get => Get<string>(); set => Set(value); }
+        [DP] public string SuppressionLabel { get => Get<string>(); set => Set(value); }
+        [DP] public bool Suppressed { get => Get<bool>(); set => Set(value); }
         private Response ModalResponse { get; set; }
         private bool AllowClose { get; set; }
         public Action<Response> Completion { get; set; }
@@ -106,7 +115,12 @@ namespace DevKit.Alert
         {
             Button1,
             Button2,
-            Button3
+            Button3,
+            First = Button1,
+            Second = Button2,
+            Third = Button3,
+            Continue = First,
+            Stop = Second
         }
         
         /// <summary>

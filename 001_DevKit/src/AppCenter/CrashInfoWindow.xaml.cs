@@ -22,7 +22,7 @@ namespace DevKit.AppCenter
             Close();
         }
 
-        [DP] public string Message { get; set; }
-        [DP] public string StackTrace { get; set; }
+        [DP] public string Message { get => Get<string>(); set => Set(value); }
+        [DP] public string StackTrace { get => Get<string>(); set => Set(value); }
     }
 }

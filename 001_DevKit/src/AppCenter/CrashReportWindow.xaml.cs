@@ -181,9 +181,9 @@ namespace DevKit.AppCenter
             }
         }
         
-        [DP] public System.Windows.Media.ImageSource AppIcon { get; set; }
-        [DP] public bool Sending { get; set; }
-        [DP] public string Feedback { get; set; }
-        [DP] public string UUID { get; set; }
+        [DP] public System.Windows.Media.ImageSource AppIcon { get => Get<System.Windows.Media.ImageSource>(); set => Set(value); }
+        [DP] public bool Sending { get => Get<bool>(); set => Set(value); }
+        [DP] public string Feedback { get => Get<string>(); set => Set(value); }
+        [DP] public string UUID { get => Get<string>(); set => Set(value); }
     }
 }

@@ -1,11 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace brireBex.Custom_Controls
+namespace ViewKit
 {
-    public partial class SearchBox : TextBox
+    public partial class TextField : TextBox
     {
-        public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.Register(nameof(Placeholder), typeof(string), typeof(SearchBox), new PropertyMetadata("Search..."));
+        public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.Register(nameof(Placeholder), typeof(string), typeof(TextField), new PropertyMetadata("Search..."));
 
         public string Placeholder
         {
@@ -13,7 +13,7 @@ namespace brireBex.Custom_Controls
             set => SetValue(PlaceholderProperty, value);
         }
 
-        public SearchBox() : base()
+        public TextField() : base()
         {
             InitializeComponent();
         }

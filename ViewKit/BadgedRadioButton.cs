@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using System;
 using System.Windows.Controls;
 
-using GC = brireBex.GlobalConstants;
 using System.Windows.Media.Effects;
 using System.Windows;
 using System.Windows.Shapes;
 using System.Windows.Media;
 
-namespace brireBex.View_Controllers.Custom_Controls
+namespace ViewKit
 {
     /// <summary>
     /// A radio button whose content is a highlight dot followed by its label.
@@ -16,9 +15,9 @@ namespace brireBex.View_Controllers.Custom_Controls
     class BadgedRadioButton : RadioButton
     {
         /// <summary>
-        /// The raw display group number, matched by GroupSelectorViewController.HighlightGroups.
+        /// The segment this button shows, selected through SegmentedControl.
         /// </summary>
-        public int segment;
+        public Segment segment;
 
         TextBlock ButtonLabel;
 
@@ -47,14 +46,15 @@ namespace brireBex.View_Controllers.Custom_Controls
             Content = StackPanel;
         }
 
-        public BadgedRadioButton(KeyValuePair<int, string> group) : this()
+        public BadgedRadioButton(Segment group) : this()
         {
-            segment = group.Key;
-            ButtonLabel.Text = group.Value;
+            segment = group;
+            ButtonLabel.Text = group.Title;
         }
 
-        public void Highlight()
+        public void Highlight(ImageSource image)
         {
+            Badge.Fill = new ImageBrush(image);
             Badge.Visibility = Visibility.Visible;
             // Badge 7 + right margin 3 + padding 4 = 14 before the label, versus 10 when
             // unhighlighted, so the label shifts 4 px right.
@@ -75,7 +75,6 @@ namespace brireBex.View_Controllers.Custom_Controls
         {
             return new Ellipse()
             {
-                Fill = GC.FindHighlightColor,
                 StrokeThickness = 0,
                 Width = 7,
                 Height = 7,

@@ -1,16 +1,16 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace brireBex.Custom_Controls
+namespace ViewKit
 {
   /// <summary>
   /// Adds Spacing after every child except the last, as a right margin when horizontal and a bottom
   /// margin when vertical.
   /// </summary>
-  public class SpacedStackPanel : StackPanel
+  public class SpacingStackPanel : StackPanel
   {
     public static DependencyProperty SpacingProperty = DependencyProperty.Register(nameof(Spacing),
-      typeof(double), typeof(SpacedStackPanel), new PropertyMetadata(OnSpacingChanged));
+      typeof(double), typeof(SpacingStackPanel), new PropertyMetadata(OnSpacingChanged));
 
     public double Spacing
     {
@@ -20,7 +20,7 @@ namespace brireBex.Custom_Controls
 
     public static void OnSpacingChanged(DependencyObject o, DependencyPropertyChangedEventArgs args)
     {
-      if (o is SpacedStackPanel s)
+      if (o is SpacingStackPanel s)
         s.SpaceAllChildren();
     }
 

@@ -1,0 +1,10 @@
+namespace DevKit.Alert
+{
+    public enum AlertStyle
+    {
+        Info,
+        Warning,
+        Error,
+        ErrorCritical
+    }
+}

@@ -1,0 +1,6 @@
+namespace ViewKit
+{
+    public class ComboBox : System.Windows.Controls.ComboBox
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ViewKit
+{
+    public class ContextMenu : System.Windows.Controls.ContextMenu
+    {
+    }
+}
