@@ -1,5 +1,5 @@
-using System;
 using System.Windows;
+using DevKit.Alert;
 
 namespace DevKit.Updates
 {
@@ -9,13 +9,14 @@ namespace DevKit.Updates
     static class UpdatesPrompts
     {
         public static bool AskToInstall(string newVersion, string runningVersion) =>
-            MessageBox.Show(string.Format(UpdatesStrings.Get("UpdatesAvailable_Info"), newVersion, runningVersion), UpdatesStrings.Get("UpdatesAvailable_Title"), MessageBoxButton.YesNo) == MessageBoxResult.Yes;
+            Modal.Show(owner => Box.Info(L10N.Localize("UpdatesAvailable_Info", "newVersion", newVersion, "runningVersion", runningVersion), L10N.Localize("UpdatesAvailable_Title", null),
+                new[] { L10N.Localize("UpdatesInstall_UserReply", null), L10N.Localize("UpdatesLater_UserReply", null) }, owner) == Box.Response.First);
 
         public static void UpToDate(string runningVersion) =>
-            MessageBox.Show(string.Format(UpdatesStrings.Get("UpdatesNone_Info"), runningVersion), UpdatesStrings.Get("UpdatesNone_Title"));
+            Modal.Show(owner => Box.Info(L10N.Localize("UpdatesNone_Info", "runningVersion", runningVersion), L10N.Localize("UpdatesNone_Title", null), null, owner));
 
         public static void CheckFailed(string reason) =>
-            MessageBox.Show(string.Format(UpdatesStrings.Get("UpdatesCheckFailed_Info"), reason), UpdatesStrings.Get("UpdatesCheckFailed_Title"));
+            Modal.Show(owner => Box.Error(L10N.Localize("UpdatesCheckFailed_Info", "reason", reason), L10N.Localize("UpdatesCheckFailed_Title", null), null, owner));
 
         public static void EndProgram() => Application.Current.Shutdown();
     }
