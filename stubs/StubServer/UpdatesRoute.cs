@@ -1,6 +1,7 @@
 // STAND-IN for the download server of the program's self-update: it serves the appcast (the
 // RSS feed naming the newest version and its installer) and the installer from
-// <data folder>/updates/, e.g. /updates/appcast.xml and /updates/Setup.cmd.
+// <data folder>/updates/, e.g. /updates/appcast.xml and /updates/Setup.cmd. The program reads it
+// when DevKit's user setting DevKitAppcastAddressOverride holds http://127.0.0.1:<port>/updates/appcast.xml.
 using System.IO;
 using System.Net;
 

@@ -99,18 +99,15 @@ namespace DevKit.Updates
             if (!UpdatesPrompts.AskToInstall(update.Version.ToString(), runningVersion.ToString()))
                 return;
 
-            string installerPath;
             try
             {
-                installerPath = await DownloadInstallerAsync(update);
+                Process.Start(new ProcessStartInfo(await DownloadInstallerAsync(update), InstallerArguments) { UseShellExecute = true });
             }
             catch (Exception e)
             {
                 UpdatesPrompts.CheckFailed(e.Message);
                 return;
             }
-
-            Process.Start(new ProcessStartInfo(installerPath, InstallerArguments ?? "") { UseShellExecute = true });
             UpdatesPrompts.EndProgram();
         }
 
@@ -119,8 +116,7 @@ namespace DevKit.Updates
         /// </summary>
         static Version RunningVersion()
         {
-            var assembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
-            return Version.TryParse(FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion, out var version) ? version : new Version(0, 0);
+            return Version.TryParse(FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion, out var version) ? version : new Version(0, 0);
         }
 
         /// <summary>
