@@ -36,12 +36,12 @@ namespace brireBex.Tests
         // Two items, the newest first by version but not by position; versions given both ways.
         const string Appcast = "<rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel>"
             + "<item><sparkle:version>2.0.3</sparkle:version><enclosure url=\"old/Setup.exe\" /></item>"
-            + "<item><enclosure url=\"Setup.exe\" sparkle:version=\"2.1\" /></item>"
+            + "<item><enclosure url=\"Setup.exe\" sparkle:version=\"2.1.0.0\" /></item>"
             + "</channel></rss>";
 
         [Theory]
         [InlineData("2.0.9.0", true)]
-        [InlineData("2.1.0.0", false)]
+        [InlineData("2.1", false)]
         [InlineData("3.0", false)]
         public async Task OnlyANewerVersionIsOffered(string runningVersion, bool offered)
         {
@@ -49,7 +49,7 @@ namespace brireBex.Tests
             var update = await Updater.Shared.FindUpdateAsync(Version.Parse(runningVersion));
             Assert.Equal(offered, update != null);
             if (offered)
-                Assert.Equal(new Version(2, 1), update.Version);
+                Assert.Equal(new Version(2, 1, 0, 0), update.Version);
         }
 
         [Theory]
