@@ -198,7 +198,7 @@ namespace brireBex
 			
 			// Show the EULA if needed and init Sentry
 			EULAWindowController.ShowIfNeeded(5);
-			DevKit.SentryIntegration.Shared.Setup("https://PLACEHOLDER_SENTRY_KEY@sentry.example/0");
+			DevKit.AppCenter.AppCenter.Shared.Setup("https://PLACEHOLDER_SENTRY_KEY@sentry.example/0");
 
 			if (Updater.ShouldSelfUpdate())
 			{

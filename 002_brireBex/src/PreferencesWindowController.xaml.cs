@@ -13,8 +13,8 @@ namespace brireBex
 	{
         #region Properties
 
-        [BetterDP.DP] public System.Windows.Controls.UserControl CurrentController { get; set; }
-        [BetterDP.DP] public PreferencesItem SelectedItem { get; set; }
+        [BetterDP.DP] public System.Windows.Controls.UserControl CurrentController { get => Get<System.Windows.Controls.UserControl>(); set => Set(value); }
+        [BetterDP.DP] public PreferencesItem SelectedItem { get => Get<PreferencesItem>(); set => Set(value); }
 
         #endregion
 

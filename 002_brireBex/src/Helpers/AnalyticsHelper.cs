@@ -64,7 +64,7 @@ namespace brireBex.Helpers
 					{
 						{ "DomainString", TruncatedPropertyValue(loadedPayloadDomain) }
 					};
-					Tracking.Event.Track("Payload loaded", properties);
+					DevKit.AppCenter.Event.Track("Payload loaded", properties);
 				}
 			}
 		}
@@ -81,7 +81,7 @@ namespace brireBex.Helpers
 					{
 						{ "DomainString", TruncatedPropertyValue(loadedPayloadDomain) }
 					};
-					Tracking.Event.Track("Payload saved", properties);
+					DevKit.AppCenter.Event.Track("Payload saved", properties);
 				}
 			}
 		}
@@ -97,7 +97,7 @@ namespace brireBex.Helpers
 				{ "DomainString", TruncatedPropertyValue(addedPayloadDomain) }
 			};
 
-			Tracking.Event.Track("Payload added", properties);
+			DevKit.AppCenter.Event.Track("Payload added", properties);
 		}
 
 		public void TrackHandledError(Exception e, IDictionary<string, string> properties)

@@ -1,4 +1,3 @@
-using DevKit.MacOverlay;
 using brireBex.Model;
 using brireBex.Prototype;
 using brireBex.View_Controllers.Value_Converters;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevKit.MacOverlay;
 using brireBex.Model;
 using brireBex.Prototype;
 

@@ -1,6 +1,5 @@
 using NORSANEX.Manifests;
 using NORSANEX.Manifests.Extensions;
-using DevKit.VisualStudio.DesignAssist;
 using Functional;
 using brireBex.Prototype;
 using System;

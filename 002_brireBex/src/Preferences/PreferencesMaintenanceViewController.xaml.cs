@@ -25,8 +25,8 @@ namespace brireBex.Preferences
 	/// </summary>
 	public partial class PreferencesMaintenanceViewController : ViewController
 	{
-		[DP] public bool AllowTracking { get; set; }
-		[DP] public string AnalyticsInfo { get; set; }
+		[DP] public bool AllowTracking { get => Get<bool>(); set => Set(value); }
+		[DP] public string AnalyticsInfo { get => Get<string>(); set => Set(value); }
 		
 		static PreferencesMaintenanceViewController() { DP.InitializeProperties (typeof (PreferencesMaintenanceViewController)); }
 
@@ -34,7 +34,7 @@ namespace brireBex.Preferences
 		{
 			// Opted in only when the current mode is exactly optIn; any other tracking mode shows
 			// the box unchecked.
-			AllowTracking   = (SentryIntegration.Shared.TrackingMode == SentryIntegration.TrackingOptions.optIn);
+			AllowTracking   = (DevKit.AppCenter.AppCenter.Shared.TrackingMode == DevKit.AppCenter.AppCenter.TrackingOptions.Allowed);
 			// Falls back to a fixed display name when there is no entry assembly or it yields no
 			// name.
 			AnalyticsInfo	= L10N.Localize ("Analytics_Info", "appName", Assembly.GetEntryAssembly()?.Name() ?? "cydaTra Profile Editor");
@@ -70,7 +70,7 @@ namespace brireBex.Preferences
 			// Pushes the checkbox value straight to tracking on every change; there is no separate
 			// save step.
 			if (e.Property.Name == nameof (AllowTracking)) {
-				SentryIntegration.Shared.SetTrackingEnabled (AllowTracking);
+				DevKit.AppCenter.AppCenter.Shared.SetTrackingEnabled (AllowTracking);
 			}
 		}
 	}

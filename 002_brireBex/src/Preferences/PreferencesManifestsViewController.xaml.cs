@@ -25,7 +25,7 @@ namespace brireBex.Preferences
 	/// </summary>
 	public partial class PreferencesManifestsViewController: ViewController, INotifyPropertyChanged
 	{
-		[DP] public ManifestRepositorySettings ViewManifestRepositorySettings { get; set; }
+		[DP] public ManifestRepositorySettings ViewManifestRepositorySettings { get => Get<ManifestRepositorySettings>(); set => Set(value); }
 
 		static PreferencesManifestsViewController() { DP.InitializeProperties (typeof (PreferencesManifestsViewController)); }
 

@@ -22,6 +22,9 @@ using brireBex.ViewModels;
 
 using ViewKit;
 
+using Button = System.Windows.Controls.Button;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+
 namespace brireBex.View_Controllers {
     /// <summary>
     /// Interaction logic for PayloadViewController.xaml

@@ -4,7 +4,6 @@ using brireBex.Instruments;
 using brireBex.Model;
 using brireBex.Prototype;
 using brireBex.View_Controllers.Field_Controllers.Data_Grid_Columns;
-using DevKit.Core.Extensions;
 
 namespace brireBex.View_Controllers.Data_Grid_Columns
 {

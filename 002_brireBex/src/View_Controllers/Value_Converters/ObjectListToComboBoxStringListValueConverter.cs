@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows;
 using System.Windows.Data;
-using DevKit.Core.Extensions;
 using brireBex.Model;
 using brireBex.Prototype;
 
