@@ -16,6 +16,7 @@ namespace StubServer
         static readonly List<(string Path, Action<HttpListenerContext, string, string> Handle)> Routes = new()
         {
             ("/itunes/", ItunesSearchRoute.Handle),
+            ("/updates/", UpdatesRoute.Handle),
         };
 
         readonly HttpListener listener = new();
