@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace NORSANEX.ModernFileDialogs.Controls
+{
+    public class FileDialogEditBox : FileDialogControl
+    {
+        public string Text { get; private set; }
+
+        public FileDialogEditBox(string text)
+        {
+            Text = text;
+        }
+
+        internal override void AddTo(IFileDialogCustomize customize, List<FileDialogControl> attached)
+        {
+            customize.AddEditBox(Id, Text);
+        }
+
+        internal override void ReadBack()
+        {
+            Customize.GetEditBoxText(Id, out string text);
+            Text = text ?? "";
+        }
+    }
+}
