@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Windows.Threading;
 
 using NORSANEX.ModernFileDialogs.Controls;
 
@@ -52,6 +53,7 @@ namespace NORSANEX.ModernFileDialogs
 
         // The controls added to the open dialog, the one with id n at n - 1.
         readonly List<FileDialogControl> attachedControls = new List<FileDialogControl>();
+        bool controlStatesApplied;
 
         /// <summary>
         /// Splits a filter into file types: odd parts are labels, even parts their patterns.
@@ -116,6 +118,7 @@ namespace NORSANEX.ModernFileDialogs
                     ShellInterop.SHCreateItemFromParsingName(InitialDirectory, IntPtr.Zero, ref iid, out IShellItem folder);
                     dialog.SetFolder(folder);
                 }
+                controlStatesApplied = false;
                 if (CustomControls.Count > 0)
                 {
                     var customize = (IFileDialogCustomize)dialog;
@@ -177,7 +180,24 @@ namespace NORSANEX.ModernFileDialogs
 
             public int OnFolderChanging(IntPtr pfd, IntPtr psiFolder) => ShellInterop.S_OK;
 
-            public int OnFolderChange(IntPtr pfd) => ShellInterop.S_OK;
+            // Called first as the dialog opens. The controls' states are set only after the dialog
+            // has laid out its controls (the queued call runs in its message loop), since some
+            // implementations never show again a control that was hidden before then.
+            public int OnFolderChange(IntPtr pfd)
+            {
+                if (!owner.controlStatesApplied)
+                {
+                    owner.controlStatesApplied = true;
+                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    {
+                        foreach (var control in owner.attachedControls)
+                        {
+                            control.ApplyState();
+                        }
+                    }));
+                }
+                return ShellInterop.S_OK;
+            }
 
             public int OnSelectionChange(IntPtr pfd)
             {

@@ -189,7 +189,7 @@ namespace NORSANEX.ModernFileDialogs
         void SetControlLabel(int dwIDCtl, IntPtr pszLabel);
         void GetControlState(int dwIDCtl, IntPtr pdwState);
         void SetControlState(int dwIDCtl, uint dwState);
-        void GetEditBoxText(int dwIDCtl, [MarshalAs(UnmanagedType.LPWStr)] out string ppszText);
+        [PreserveSig] int GetEditBoxText(int dwIDCtl, [MarshalAs(UnmanagedType.LPWStr)] out string ppszText);
         void SetEditBoxText(int dwIDCtl, IntPtr pszText);
         void GetCheckButtonState(int dwIDCtl, [MarshalAs(UnmanagedType.Bool)] out bool pbChecked);
         void SetCheckButtonState(int dwIDCtl, [MarshalAs(UnmanagedType.Bool)] bool bChecked);

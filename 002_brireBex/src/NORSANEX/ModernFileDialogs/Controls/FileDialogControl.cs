@@ -27,14 +27,15 @@ namespace NORSANEX.ModernFileDialogs.Controls
             set { isEnabled = value; ApplyState(); }
         }
 
-        void ApplyState()
+        internal void ApplyState()
         {
             Customize?.SetControlState(Id, (isEnabled ? ShellInterop.CDCS_ENABLED : 0) | (isVisible ? ShellInterop.CDCS_VISIBLE : 0));
         }
 
         /// <summary>
         /// Adds the control to the open dialog. Its id is its place in the list of added controls,
-        /// plus one, so the dialog's events find it again.
+        /// plus one, so the dialog's events find it again. IsVisible and IsEnabled take effect
+        /// once the dialog has opened.
         /// </summary>
         internal void Attach(IFileDialogCustomize customize, List<FileDialogControl> attached)
         {
@@ -42,7 +43,6 @@ namespace NORSANEX.ModernFileDialogs.Controls
             Id = attached.Count;
             Customize = customize;
             AddTo(customize, attached);
-            ApplyState();
         }
 
         internal abstract void AddTo(IFileDialogCustomize customize, List<FileDialogControl> attached);

@@ -18,8 +18,8 @@ namespace NORSANEX.ModernFileDialogs.Controls
 
         internal override void ReadBack()
         {
-            Customize.GetEditBoxText(Id, out string text);
-            Text = text ?? "";
+            // An empty box may answer with a failure and no text.
+            Text = Customize.GetEditBoxText(Id, out string text) == ShellInterop.S_OK ? text : "";
         }
     }
 }
