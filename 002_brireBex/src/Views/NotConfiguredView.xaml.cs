@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using brireBex.View_Models;
-using Shared;
 
 namespace brireBex.Views
 {

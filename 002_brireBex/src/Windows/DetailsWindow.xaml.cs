@@ -1,11 +1,7 @@
 using brireBex.Model;
 using brireBex.View_Models;
-using Shared;
 using System.Windows;
 using System.Windows.Controls;
-using static Shared.Constants;
-using brireBex.Views.Details_Panel;
-using Resources = brireBex.Properties.Resources;
 
 namespace brireBex.Windows
 {
