@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace ViewKit
 {
@@ -65,6 +66,8 @@ namespace ViewKit
             foreach (var segment in segments)
             {
                 var button = new BadgedRadioButton(segment) { GroupName = "SegmentedControl" + GetHashCode() };
+                // Segments look like toggle buttons rather than radio circles.
+                button.SetResourceReference(StyleProperty, typeof(ToggleButton));
                 if (SegmentsStackPanel.Children.Count > 0)
                     button.BorderThickness = new Thickness(0, button.BorderThickness.Top, button.BorderThickness.Right, button.BorderThickness.Bottom);
                 if (segment.CustomImage != null)

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace ViewKit
 {
-    public partial class TextField : TextBox
+    public class TextField : TextBox
     {
         public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.Register(nameof(Placeholder), typeof(string), typeof(TextField), new PropertyMetadata("Search..."));
 
@@ -13,7 +13,21 @@ namespace ViewKit
             set => SetValue(PlaceholderProperty, value);
         }
 
+        /// <summary>
+        /// The style comes from TextFieldResources, so that subclasses in other assemblies load no
+        /// XAML of their own.
+        /// </summary>
         public TextField() : base()
+        {
+            Style = (Style)TextFieldResources.Shared["TextFieldStyle"];
+        }
+    }
+
+    public partial class TextFieldResources : ResourceDictionary
+    {
+        public static TextFieldResources Shared { get; } = new TextFieldResources();
+
+        public TextFieldResources()
         {
             InitializeComponent();
         }
@@ -24,7 +38,7 @@ namespace ViewKit
         /// </summary>
         private void ClearSearchTermButton_Click(object sender, RoutedEventArgs e)
         {
-            this.Clear();
+            ((sender as FrameworkElement)?.TemplatedParent as TextBox)?.Clear();
         }
     }
 }
