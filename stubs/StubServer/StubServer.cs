@@ -17,6 +17,7 @@ namespace StubServer
         {
             ("/itunes/", ItunesSearchRoute.Handle),
             ("/updates/", UpdatesRoute.Handle),
+            ("/github/", GitHubArchiveRoute.Handle),
         };
 
         readonly HttpListener listener = new();
