@@ -60,17 +60,17 @@ namespace BetterDP
 
         /// <summary>
         /// The dependency property registered for name on the object's type or the nearest base
-        /// type that declares it.
+        /// type that declares it. A type not yet initialized is initialized here.
         /// </summary>
         public static DependencyProperty Property(DependencyObject dependencyObject, string name)
         {
-            for (var type = dependencyObject.GetType(); type != null; type = type.BaseType)
-                if (Properties.TryGetValue((type, name), out var dependencyProperty))
-                    return dependencyProperty;
-            dependencyObject.InitializeProperties();
-            for (var type = dependencyObject.GetType(); type != null; type = type.BaseType)
-                if (Properties.TryGetValue((type, name), out var dependencyProperty))
-                    return dependencyProperty;
+            for (var attempt = 0; attempt < 2; attempt++)
+            {
+                for (var type = dependencyObject.GetType(); type != null; type = type.BaseType)
+                    if (Properties.TryGetValue((type, name), out var dependencyProperty))
+                        return dependencyProperty;
+                dependencyObject.InitializeProperties();
+            }
             throw new InvalidOperationException($"{name} is not a [DP] property of {dependencyObject.GetType()}");
         }
 
