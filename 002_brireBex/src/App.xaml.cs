@@ -198,12 +198,12 @@ namespace brireBex
 			
 			// Show the EULA if needed and init Sentry
 			EULAWindowController.ShowIfNeeded(5);
-			DevKit.SentryIntegration.Shared.Setup("https://PLACEHOLDER_SENTRY_KEY@sentry.example/0");
+			DevKit.AppCenter.AppCenter.Shared.Setup("https://PLACEHOLDER_SENTRY_KEY@sentry.example/0");
 
 			if (Updater.ShouldSelfUpdate())
 			{
 				// Set updater URL
-				Updater.Shared.Setup("https://downloads.example/profile-editor-windows-appcast.xml");
+				Updater.Shared.Setup(Settings.Default.updateFeedAddress);
 				Updater.Shared.InstallerArguments = "/SP- /silent /noicons";
 			}
 			
