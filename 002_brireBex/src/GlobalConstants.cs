@@ -1,5 +1,4 @@
 using NORSANEX;
-using CydaTra;
 using brireBex.Helpers;
 using brireBex.Properties;
 using System;

@@ -1,5 +1,4 @@
 using NORSANEX.Manifests;
-using CydaTra;
 using brireBex.Preferences;
 using brireBex.Properties;
 using System;

@@ -417,7 +417,7 @@ namespace brireBex.Model {
 
                 try {
                     if(Claunia.PropertyList.PropertyListParser.Parse(payloadFileData) is Claunia.PropertyList.NSDictionary parsedPlist) {
-                        parsedDictionary = parsedPlist.ToDictionary();
+                        parsedDictionary = parsedPlist.ToObject() as Dictionary<String, object>;
                     }
                 } catch (Exception) {}
 

@@ -72,6 +72,7 @@ namespace brireBex.Prototype
         /// </summary>
         public DataTypes DataType => KeySchema.DataType.Value;
         public string ValuePlaceholder => KeySchema.ValuePlaceholder;
+        public bool Required => KeySchema.Required ?? false;
         public bool? WriteEmpty => KeySchema.WriteEmpty;
 
         [Obsolete("Kind is deprecated, please use ValueType instead.")]
