@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using brireBex.Prototype;
 using Claunia.PropertyList;
 using NORSANEX.Manifests;
 using NORSANEX.Manifests.Serialization;
@@ -86,6 +87,31 @@ namespace brireBex.Tests
             "date" => DateTime.Parse(element.Value).ToUniversalTime(),
             _ => throw new InvalidDataException(element.Name.LocalName)
         };
+
+        // The editor accepts a key's default and range-list values only in the exact CLR types
+        // of its data type; every bundled default and range item must pass that check.
+        [Theory]
+        [MemberData(nameof(BundledFiles))]
+        public void BundledDefaultsMatchTheirKeyPrototypes(string fileName)
+        {
+            var manifest = PFMSerialization.DeserializeFromXMLPlistFile(Path.Combine(BundledDirectory, fileName));
+            var prototypes = PFMKeyPrototype.CreateKeyPrototypesArray(manifest.Subkeys);
+
+            Assert.Equal(manifest.Subkeys.Count, prototypes.Count);
+            AssertValuesMatch(prototypes);
+        }
+
+        static void AssertValuesMatch(List<PFMKeyPrototype> prototypes)
+        {
+            foreach (var prototype in prototypes)
+            {
+                if (prototype.DefaultValue != null)
+                    Assert.True(PFMKeyPrototype.ValueMatchesPrototype(prototype.DefaultValue, prototype), prototype.Name);
+                foreach (var item in prototype.RangeList ?? new List<object>())
+                    Assert.True(PFMKeyPrototype.ValueMatchesPrototype(item, prototype), prototype.Name);
+                AssertValuesMatch(prototype.Subkeys ?? new List<PFMKeyPrototype>());
+            }
+        }
 
         [Fact]
         public void FileThatIsNotAManifestGivesNull()
