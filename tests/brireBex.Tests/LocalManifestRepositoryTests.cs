@@ -112,9 +112,11 @@ namespace brireBex.Tests
             File.WriteAllText(Path.Combine(noManifests, "broken.plist"), "<plist><dict>");
             await AssertCheckFails<RepositoryNoStandardizedManifestsException>(noManifests);
 
+            // Without a General manifest the folder still lists its domains, as an override set.
             WriteThirdPartyManifests(Source);
             File.Delete(Path.Combine(Source, "Manifests", "Configuration.plist"));
             await AssertCheckFails<RepositoryNoGeneralConfigurationManifestException>(Source);
+            Assert.Single(new LocalManifestRepository(Storage, new Uri(Source)).EnumerateStandardizedManifests());
         }
     }
 }

@@ -56,7 +56,8 @@ namespace NORSANEX.Manifests
         /// <summary>
         /// Fetches the source, standardizes it and replaces the stored set with the result,
         /// filling Status. An error goes into Status.Exceptions; an invalidating one also removes
-        /// the stored set. Checks run one at a time.
+        /// the stored set, except a missing General manifest, which only keeps the repository
+        /// from being ready. Checks run one at a time.
         /// </summary>
         public async Task CheckForUpdatesAndUpdateAsync(CancellationToken cancellationToken)
         {
@@ -77,7 +78,7 @@ namespace NORSANEX.Manifests
             }
             catch (Exception exception)
             {
-                if (exception is RepositoryInvalidatingException && Directory.Exists(StandardizedManifestsDirectory.LocalPath))
+                if (exception is RepositoryInvalidatingException and not RepositoryNoGeneralConfigurationManifestException && Directory.Exists(StandardizedManifestsDirectory.LocalPath))
                 {
                     Directory.Delete(StandardizedManifestsDirectory.LocalPath, true);
                 }
@@ -133,7 +134,6 @@ namespace NORSANEX.Manifests
                 }
             }
             if (standardized.Count == 0) throw new RepositoryNoStandardizedManifestsException();
-            if (!standardized.ContainsKey(GlobalConstants.GeneralConfigurationDomainString)) throw new RepositoryNoGeneralConfigurationManifestException();
 
             var results = new Dictionary<string, UpdateResultsItem>();
             foreach (var (domain, (manifest, modificationTime)) in standardized)
@@ -159,6 +159,8 @@ namespace NORSANEX.Manifests
             cancellationToken.ThrowIfCancellationRequested();
             if (Directory.Exists(storedDirectory)) Directory.Delete(storedDirectory, true);
             Directory.Move(newDirectory, storedDirectory);
+            // The set is kept without it: an override folder lists its domains all the same.
+            if (!standardized.ContainsKey(GlobalConstants.GeneralConfigurationDomainString)) throw new RepositoryNoGeneralConfigurationManifestException();
             return results;
         }
 
