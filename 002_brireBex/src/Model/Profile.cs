@@ -134,7 +134,7 @@ namespace brireBex.Model {
             SigningIdentityDescriptor preferencesForSigningCertificate = App.GetSigningIdentityFromSettings();
             // A stored signing identity is applied only if it is still installed. Otherwise the
             // new profile starts unsigned.
-            if(preferencesForSigningCertificate != null && preferencesForSigningCertificate.IsInstalled) {
+            if(preferencesForSigningCertificate is not null && preferencesForSigningCertificate.IsInstalled) {
                 profile.SigningIdentityDescriptor = preferencesForSigningCertificate;
             }
             
@@ -287,7 +287,7 @@ namespace brireBex.Model {
             if(detectedDescriptors != null) {
                 List<SigningIdentityDescriptor> descriptors = detectedDescriptors;
                 SigningIdentityDescriptor descriptor = descriptors.FirstOrDefault();
-                if(descriptor != null) {
+                if(descriptor is not null) {
                     profile.SigningIdentityDescriptor = descriptor;
                 }
             }
@@ -870,7 +870,7 @@ namespace brireBex.Model {
 
             // The signing identity is taken from the argument, not from the
             // SigningIdentityDescriptor property. A null argument writes unsigned UTF-8 XML.
-            if(signingIdentityDescriptor != null) {
+            if(signingIdentityDescriptor is not null) {
                 try {
                     returnData = SigningAndEncryption.SigningServices.Sign(xmlString, signingIdentityDescriptor);
                 } catch (SigningAndEncryption.SigningServices.SigningError signingError) {

@@ -191,7 +191,7 @@ namespace brireBex.SigningAndEncryption {
                     // Prefers the installed identity. Otherwise it describes the embedded
                     // certificate as not installed.
                     SigningIdentityDescriptor signatureDescriptor = GetSigningIdentityDescriptorMatching(signerCertificate.Thumbprint);
-                    if (signatureDescriptor != null) {
+                    if (signatureDescriptor is not null) {
                         signingIdentityDescriptors.Add(signatureDescriptor);
                     }
                     else {

@@ -87,7 +87,7 @@ namespace brireBex.View_Models
 		/// </summary>
 		private SigningIdentityComboBoxItem GetExistingOrNewIdentityViewModelForDescriptor(SigningIdentityDescriptor descriptor)
 		{
-			if (descriptor == null)
+			if (descriptor is null)
 				return DoNotSignItem;
 			SigningIdentityComboBoxItem existingViewModel = Content.OfType<SigningIdentityComboBoxItem>().FirstOrDefault(
 				viewModel => viewModel.Descriptor == descriptor);
@@ -158,7 +158,7 @@ namespace brireBex.View_Models
 		/// Falls back to the serial number when there is no common name. Non-identity items use
 		/// their static label.
 		/// </summary>
-		public string ResolvedCommonName => Descriptor != null ? Descriptor.CommonName ?? GetSerialNumberString() : DisplayName;
+		public string ResolvedCommonName => Descriptor is not null ? Descriptor.CommonName ?? GetSerialNumberString() : DisplayName;
 		/// <summary>
 		/// The suffix appears only for duplicate names that have a real common name. When the
 		/// serial is already the name, repeating it would add nothing.
