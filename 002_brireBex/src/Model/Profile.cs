@@ -175,7 +175,7 @@ namespace brireBex.Model {
             // Loading fails unless the data parses as a plist whose root is a dictionary. That
             // includes data that could only be read after stripping a signature envelope. Any
             // exception from either parse attempt ends up here as ProfileFailedLoadingUnknown.
-            if (!(plist is Claunia.PropertyList.NSDictionary plistRootDictionary && plistRootDictionary.ToObject() is Dictionary<String, object> profileDictionary)) {
+            if (!(plist is Claunia.PropertyList.NSDictionary plistRootDictionary && NORSANEX.Manifests.Serialization.PFMSerialization.FrameworkObject(plistRootDictionary, narrowIntegers: true) is Dictionary<String, object> profileDictionary)) {
                 errorCode = ErrorCodes.ProfileFailedLoadingUnknown;
                 return null;
             }
@@ -417,7 +417,7 @@ namespace brireBex.Model {
 
                 try {
                     if(Claunia.PropertyList.PropertyListParser.Parse(payloadFileData) is Claunia.PropertyList.NSDictionary parsedPlist) {
-                        parsedDictionary = parsedPlist.ToObject() as Dictionary<String, object>;
+                        parsedDictionary = NORSANEX.Manifests.Serialization.PFMSerialization.FrameworkObject(parsedPlist, narrowIntegers: true) as Dictionary<String, object>;
                     }
                 } catch (Exception) {}
 
