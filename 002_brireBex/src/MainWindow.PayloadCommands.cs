@@ -174,7 +174,7 @@ namespace brireBex
 			var multiple = operation.NumberOfPayloadsInInteraction > 1;
 			while (true)
 			{
-				if (profile.AddPayload(workRecord, out var error) is (Payload addedPayload, string resetUUID))
+				if (profile.AddPayload(workRecord, out var error) is (Payload addedPayload, var resetUUID))
 				{
 					operation.AddedPayloads.Add(addedPayload);
 					if (resetUUID != null && addedPayload.GetUUIDKey()?.Value is string newUUID) operation.ReplacedUUIDs[resetUUID] = newUUID;
