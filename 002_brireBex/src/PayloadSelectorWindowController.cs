@@ -116,7 +116,7 @@ namespace brireBex
 
             var row = target.InputHitTest(e.GetPosition(target)) as FrameworkElement;
 
-            if (row != null && row.DataContext is Payload payloadAtMouse)
+            if (row != null && row.DataContext is PayloadViewModel payloadAtMouse)
             {
                 if (!_PayloadsTableView.SelectedItems.Contains(payloadAtMouse))
                 {
