@@ -19,8 +19,6 @@ namespace ViewKit
         public HighlightListViewController()
         {
             InitializeComponent();
-            // A selection made before OnSelect had a handler is raised again once the list is shown.
-            Loaded += (sender, e) => ItemsListBoxSelectionChanged(sender, null);
         }
 
         public void SetItems(IEnumerable<object> items)
