@@ -153,7 +153,7 @@ namespace brireBex.Instruments {
 			if (
 				(prototype.Kind == PFMKeyPrototype.Kinds.array && (prototype.TypeAdapter == "strings-array-to-comma-delimited-string" || prototype.TypeAdapter == "oid-and-value-arrays-to-x500-name")) ||
 				(prototype.Kind == PFMKeyPrototype.Kinds.data && prototype.TypeAdapter == "data-to-hex-string") ||
-				(prototype.Kind == PFMKeyPrototype.Kinds.integer || prototype.Kind == PFMKeyPrototype.Kinds.real)
+				(prototype.Kind == PFMKeyPrototype.Kinds.integer || prototype.Kind == PFMKeyPrototype.Kinds.real || prototype.Kind == PFMKeyPrototype.Kinds.date)
 			) {
 				return true;
 			}

@@ -30,11 +30,15 @@ namespace brireBex.View_Controllers.Value_Converters
                 stringData = stringData.Substring(2, stringData.Length - 2);
             }
             
-            // An odd length or empty input gives null rather than partial data, so "abc" gives
-            // null.
-            if (stringData.Length % 2 != 0 || stringData.Length == 0)
+            // An empty input gives null. An odd length is a byte still being typed: valid hex so
+            // far gives UnsetValue, which leaves the source as it was, so "abc" keeps "ab".
+            if (stringData.Length == 0)
             {
                 return null;
+            }
+            if (stringData.Length % 2 != 0)
+            {
+                return ConvertBack(stringData + "0", targetType, parameter, culture) == null ? null : System.Windows.DependencyProperty.UnsetValue;
             }
 
             int hexLen = stringData.Length;
