@@ -91,6 +91,8 @@ public partial class ArrayInstrument : Instrument
 			AddTableColumn(subKeyPrototype);
 			// A single column for plain values needs no header.
 			_ArrayTableView.HeadersVisibility = DataGridHeadersVisibility.None;
+			// Without row headers a row can only be selected through its cell.
+			_ArrayTableView.SelectionUnit = DataGridSelectionUnit.FullRow;
 		}
 
 		if (preferenceKey.Value is BindingList<PreferenceKey> subKeyList)
