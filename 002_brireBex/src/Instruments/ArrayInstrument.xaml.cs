@@ -571,7 +571,7 @@ public partial class ArrayInstrument : Instrument
 
         // The event is marked handled, so the character that starts the edit is not passed on to
         // the grid.
-        _ArrayTableView.BeginEdit();
+        _ArrayTableView.BeginEdit(e);
         e.Handled = true;
     }
 

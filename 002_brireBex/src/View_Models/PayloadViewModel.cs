@@ -100,6 +100,9 @@ namespace brireBex.View_Models
             mcxMode = null;
             PreferenceKeys = payload.PreferenceKeys;
             payloadDisplayNameKey = payload.GetCommonPayloadKey(GlobalConstants.CommonPayloadKeyNames.PayloadDisplayName);
+            // The header shows the name, so an edit of the name field reaches it too.
+            if (payloadDisplayNameKey != null)
+                payloadDisplayNameKey.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(PreferenceKey.Value)) PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DisplayName))); };
             payload.PropertyChanged += Payload_PropertyChanged;
         }
 
