@@ -87,6 +87,9 @@ namespace brireBex.Field_Controllers
             CommandBindings.Add(new CommandBinding(GlobalCommands.UnsetOnProperty, UnsetOnPropertyCommandExecute, UnsetOnPropertyCommandCanDo));
             CommandBindings.Add(new CommandBinding(GlobalCommands.SetPropertyToDefaultValue, SetPropertyToDefaultValueCommandExecute, SetPropertyToDefaultValueCommandCanDo));
             CommandBindings.Add(new CommandBinding(GlobalCommands.ForceEmptyValue, ForceEmptyValueCommandExecute, ForceEmptyValueCommandCanDo));
+            // The field menu's info item shows the key's documentation and availability in a popover.
+            CommandBindings.Add(new CommandBinding(GlobalCommands.OpenInfoPopover, (sender, e) =>
+                new NORSANEX.UICustom.Popover.PopoverWindow { Owner = Window.GetWindow(this), PopoverContent = new InfoPanel.InfoPanel { DataContext = new InfoPanel.InfoPanelViewModel(PreferenceKey) } }.ShowRelativeToElement(this)));
 
             InitializeComponent();
 
