@@ -277,6 +277,7 @@ namespace brireBex
 
 		void CheckRepositoryUpdatesCommandExecute(object sender, ExecutedRoutedEventArgs e)
 		{
+			((Application.Current as App)?.MainManifestRepository as UpdatingManifestRepository)?.InitiateUpdatesCheck();
 			if (ManifestUpdatesController.ShowDialog(this)?.ReloadProfileWhenClosed == true) ReopenDocument();
 		}
 
