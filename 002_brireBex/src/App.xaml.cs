@@ -272,6 +272,8 @@ namespace brireBex
             // Set explicitly because the window comes from the document rather than from
             // StartupUri.
             MainWindow = Document.Window;
+            // The crash report window stays open hidden, so the program ends with this window.
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
 			
 			if (!Settings.Default.noticeSuppressOnlineManifestsUpdated)
 			{

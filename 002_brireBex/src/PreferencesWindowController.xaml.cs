@@ -138,6 +138,7 @@ namespace brireBex
             // The first item is selected before OnSelect is attached; the first controller is
             // shown by WindowVisibilityChanged through SelectedItem rather than by this handler.
             this.Sidebar.SelectFirstItem();
+            this.SelectedItem = items[0];
             this.Sidebar.OnSelect += (o) =>
             {
                 if (o is PreferencesItem selected)

@@ -175,7 +175,7 @@ namespace brireBex.Model {
             // Loading fails unless the data parses as a plist whose root is a dictionary. That
             // includes data that could only be read after stripping a signature envelope. Any
             // exception from either parse attempt ends up here as ProfileFailedLoadingUnknown.
-            if (!(plist is Claunia.PropertyList.NSDictionary plistRootDictionary && plistRootDictionary.ToObject() is Dictionary<String, object> profileDictionary)) {
+            if (!(plist is Claunia.PropertyList.NSDictionary plistRootDictionary && NORSANEX.Manifests.Serialization.PFMSerialization.FrameworkObject(plistRootDictionary) is Dictionary<String, object> profileDictionary)) {
                 errorCode = ErrorCodes.ProfileFailedLoadingUnknown;
                 return null;
             }

@@ -578,6 +578,12 @@ namespace brireBex.Properties {
             }
         }
         
+        public static string SaveToCydaTraLibraryEllipsis_FileMenuItem_Label {
+            get {
+                return ResourceManager.GetString("SaveToCydaTraLibraryEllipsis_FileMenuItem_Label", resourceCulture);
+            }
+        }
+        
         public static string SaveAsSignedEllipsis_FileMenuItem_Label {
             get {
                 return ResourceManager.GetString("SaveAsSignedEllipsis_FileMenuItem_Label", resourceCulture);
