@@ -301,7 +301,7 @@ namespace brireBex
 		{
 			var assembly = Assembly.GetExecutingAssembly();
 			var version = FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion;
-			Box.Info($"{MainStrings.CFBundleName} {version}{Environment.NewLine}{MainStrings.NSHumanReadableCopyright}", WindowsStrings.About_HelpMenuItem_Label, this);
+			Box.Info($"{MainStrings.CFBundleName} {version}{Environment.NewLine}{MainStrings.NSHumanReadableCopyright}", WindowsStrings.About_HelpMenuItem_Label.Replace("_", string.Empty), this);
 		}
 
 		void HelpCommandExecute(object sender, ExecutedRoutedEventArgs e) => (Application.Current as App)?.LaunchCydatraUri(GlobalConstants.DesignatedSupportUri);
