@@ -71,6 +71,8 @@ namespace brireBex.Tests
             var lastUpdates = Repository("feature/x").LastUpdates;
             Assert.Equal(UpdateResultsItem.Kinds.Updated, Assert.Single(lastUpdates.UpdateResultsItems).Kind);
             Assert.True(lastUpdates.UpdateTime > DateTime.Now.AddMinutes(-5));
+            // Whole seconds: the launch notice compares it with a setting that keeps no fraction.
+            Assert.Equal(0, lastUpdates.UpdateTime.Ticks % TimeSpan.TicksPerSecond);
 
             File.Delete(Path.Combine(Served("feature/x"), "Manifests", "com.example.thirdparty.plist"));
             await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);

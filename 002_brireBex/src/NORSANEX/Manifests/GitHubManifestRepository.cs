@@ -145,7 +145,8 @@ namespace NORSANEX.Manifests
         {
             if (results.Count > 0)
             {
-                var lastUpdates = new LastUpdates { UpdateTime = DateTime.Now, UpdateResultsItems = results.Values.ToList() };
+                // Whole seconds, as the setting lastShownOnlineManifestsUpdates keeps the time it is compared with.
+                var lastUpdates = new LastUpdates { UpdateTime = new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Local), UpdateResultsItems = results.Values.ToList() };
                 File.WriteAllText(Path.Combine(LocalStorageRootDirectory.LocalPath, LastUpdatesFileName), JsonSerializer.Serialize(lastUpdates));
             }
             Status.ValidationStatus = GitHubRepositoryStatus.ValidationStatuses.Valid;
