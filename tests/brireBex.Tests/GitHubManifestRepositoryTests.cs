@@ -93,6 +93,23 @@ namespace brireBex.Tests
             Assert.Null(repository.LastUpdates);
         }
 
+        // A download that fails leaves the status undecided and says so after the check ended,
+        // which is what a wait for the validation listens to.
+        [Fact]
+        public async Task FailedDownloadEndsUndecided()
+        {
+            var repository = Repository("main");
+            var changes = new List<(string, bool)>();
+            repository.Status.PropertyChanged += (sender, e) => changes.Add((e.PropertyName, repository.Status.IsCheckingForUpdates));
+            server.Dispose();
+
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
+
+            Assert.IsType<RepositoryGitHubRequestFailedException>(Assert.Single(repository.Status.Exceptions));
+            Assert.Equal(GitHubRepositoryStatus.ValidationStatuses.Indeterminate, repository.Status.ValidationStatus);
+            Assert.Contains(("ValidationStatus", false), changes);
+        }
+
         [Theory]
         [InlineData("main", true)]
         [InlineData("feature/x-1", true)]

@@ -55,6 +55,13 @@ namespace NORSANEX.Manifests
 
         private ValidationStatuses validationStatus = ValidationStatuses.Indeterminate;
 
+        public GitHubRepositoryStatus()
+        {
+            // A check that ends undecided (a failed or timed-out download) reports the status
+            // too, so that a wait for the decision ends.
+            PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(IsCheckingForUpdates) && !IsCheckingForUpdates && validationStatus == ValidationStatuses.Indeterminate) OnPropertyChanged(nameof(ValidationStatus)); };
+        }
+
         /// <summary>
         /// Whether the address and branch lead to a repository of manifests; Indeterminate until a
         /// check has decided.
