@@ -277,7 +277,8 @@ namespace brireBex
 
 		void CheckRepositoryUpdatesCommandExecute(object sender, ExecutedRoutedEventArgs e)
 		{
-			((Application.Current as App)?.MainManifestRepository as UpdatingManifestRepository)?.InitiateUpdatesCheck();
+			// The dialog follows the lined-up repository if there is one, else the main one.
+			((Application.Current as App)?.LinedUpManifestRepository as UpdatingManifestRepository ?? (Application.Current as App)?.MainManifestRepository as UpdatingManifestRepository)?.InitiateUpdatesCheck();
 			if (ManifestUpdatesController.ShowDialog(this)?.ReloadProfileWhenClosed == true) ReopenDocument();
 		}
 
