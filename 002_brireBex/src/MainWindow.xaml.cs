@@ -277,6 +277,8 @@ namespace brireBex
 
 		void CheckRepositoryUpdatesCommandExecute(object sender, ExecutedRoutedEventArgs e)
 		{
+			// The dialog follows the lined-up repository if there is one, else the main one.
+			((Application.Current as App)?.LinedUpManifestRepository as UpdatingManifestRepository ?? (Application.Current as App)?.MainManifestRepository as UpdatingManifestRepository)?.InitiateUpdatesCheck();
 			if (ManifestUpdatesController.ShowDialog(this)?.ReloadProfileWhenClosed == true) ReopenDocument();
 		}
 
@@ -301,7 +303,7 @@ namespace brireBex
 		{
 			var assembly = Assembly.GetExecutingAssembly();
 			var version = FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion;
-			Box.Info($"{MainStrings.CFBundleName} {version}{Environment.NewLine}{MainStrings.NSHumanReadableCopyright}", WindowsStrings.About_HelpMenuItem_Label, this);
+			Box.Info($"{MainStrings.CFBundleName} {version}{Environment.NewLine}{MainStrings.NSHumanReadableCopyright}", WindowsStrings.About_HelpMenuItem_Label.Replace("_", string.Empty), this);
 		}
 
 		void HelpCommandExecute(object sender, ExecutedRoutedEventArgs e) => (Application.Current as App)?.LaunchCydatraUri(GlobalConstants.DesignatedSupportUri);

@@ -71,6 +71,8 @@ namespace brireBex.Tests
             var lastUpdates = Repository("feature/x").LastUpdates;
             Assert.Equal(UpdateResultsItem.Kinds.Updated, Assert.Single(lastUpdates.UpdateResultsItems).Kind);
             Assert.True(lastUpdates.UpdateTime > DateTime.Now.AddMinutes(-5));
+            // Whole seconds: the launch notice compares it with a setting that keeps no fraction.
+            Assert.Equal(0, lastUpdates.UpdateTime.Ticks % TimeSpan.TicksPerSecond);
 
             File.Delete(Path.Combine(Served("feature/x"), "Manifests", "com.example.thirdparty.plist"));
             await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
@@ -89,6 +91,23 @@ namespace brireBex.Tests
             Assert.Equal(GitHubRepositoryStatus.ValidationStatuses.Invalid, repository.Status.ValidationStatus);
             Assert.False(repository.IsReady);
             Assert.Null(repository.LastUpdates);
+        }
+
+        // A download that fails leaves the status undecided and says so after the check ended,
+        // which is what a wait for the validation listens to.
+        [Fact]
+        public async Task FailedDownloadEndsUndecided()
+        {
+            var repository = Repository("main");
+            var changes = new List<(string, bool)>();
+            repository.Status.PropertyChanged += (sender, e) => changes.Add((e.PropertyName, repository.Status.IsCheckingForUpdates));
+            server.Dispose();
+
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
+
+            Assert.IsType<RepositoryGitHubRequestFailedException>(Assert.Single(repository.Status.Exceptions));
+            Assert.Equal(GitHubRepositoryStatus.ValidationStatuses.Indeterminate, repository.Status.ValidationStatus);
+            Assert.Contains(("ValidationStatus", false), changes);
         }
 
         [Theory]
