@@ -755,7 +755,7 @@ namespace brireBex
 			{
 				try
 				{
-					Process.Start(ResourceAssembly.Location);
+					Process.Start(Environment.ProcessPath);
 				} catch 
 				{
 				}

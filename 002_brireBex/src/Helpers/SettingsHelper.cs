@@ -35,7 +35,7 @@ namespace brireBex.Helpers
             // IsBaseOf keeps a recursive delete from reaching any path not under the company data
             // directory.
             if (appDataDirectory is not null &&
-                companyDataDirectory.IsBaseOf(appDataDirectory))
+                companyDataDirectory.IsBaseOf(appDataDirectory) && Directory.Exists(appDataDirectory.LocalPath))
             {
                 try
                 {
