@@ -50,6 +50,25 @@ namespace brireBex.Tests
             Assert.True(signer.IsInstalled);
         }
 
+        // A profile signed by an identity no longer installed still names its signer, as not installed.
+        [Fact]
+        public void SignerNoLongerInstalledIsDescribedAsNotInstalled()
+        {
+            var signedData = SigningServices.Sign(ProfileXml, SigningServices.GetSigningIdentityDescriptorMatching(certificate.Thumbprint));
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(certificate);
+            }
+
+            var (_, signers) = SigningServices.ExtractDataAndSigningIdentityDescriptor(signedData);
+
+            var signer = Assert.Single(signers);
+            Assert.NotNull(signer);
+            Assert.Equal(certificate.Thumbprint, signer.Thumbprint, ignoreCase: true);
+            Assert.False(signer.IsInstalled);
+        }
+
         [Fact]
         public void DamagedEnvelopeIsRefused()
         {
