@@ -414,7 +414,7 @@ namespace brireBex
             e.CanExecute = true;
         }
 		
-		private void CheckRepositoryUpdatesCommandCanDo(object sender, CanExecuteRoutedEventArgs e)
+		internal void CheckRepositoryUpdatesCommandCanDo(object sender, CanExecuteRoutedEventArgs e)
         {
             // Enabled only when the repository type is online.
             e.CanExecute = Settings.Default.manifestRepositoryType == "online";

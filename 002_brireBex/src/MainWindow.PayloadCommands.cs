@@ -25,15 +25,15 @@ namespace brireBex
 		void BindPayloadCommands()
 		{
 			CommandBindings.Add(new CommandBinding(GlobalCommands.AddNewPayload, AddNewPayloadCommandExecute, (sender, e) => e.CanExecute = SelectedSection?.CanAddPayload == true));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.RemovePayload, RemovePayloadCommandExecute, (sender, e) => e.CanExecute = RemovablePayloadViewModels.Count > 0));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.RemovePayload, RemovePayloadCommandExecute, (sender, e) => e.CanExecute = SectionCollection.Sections.Any(section => section.CanRemovePayload)));
 			CommandBindings.Add(new CommandBinding(GlobalCommands.ImportFromPlist, ImportFromPlistCommandExecute));
 			CommandBindings.Add(new CommandBinding(GlobalCommands.ImportFromProfile, ImportFromProfileCommandExecute));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.ExportAsPlist, ExportCommandExecute, (sender, e) => e.CanExecute = ExportablePayloadViewModels(false).Count > 0));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.ExportAsJSON, ExportCommandExecute, (sender, e) => e.CanExecute = ExportablePayloadViewModels(false).Count > 0));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.ExportAsScript, ExportCommandExecute, (sender, e) => e.CanExecute = ExportablePayloadViewModels(true).Count > 0));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.CopyAsPlist, CopyCommandExecute, (sender, e) => e.CanExecute = ExportablePayloadViewModels(false).Count > 0));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.CopyAsJSON, CopyCommandExecute, (sender, e) => e.CanExecute = ExportablePayloadViewModels(false).Count > 0));
-			CommandBindings.Add(new CommandBinding(GlobalCommands.PopulateDefaultValues, PopulateDefaultValuesCommandExecute, (sender, e) => e.CanExecute = PopulatablePayloadViewModels.Count > 0));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.ExportAsPlist, ExportCommandExecute, CanExportAsPlistCommandCanDo));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.ExportAsJSON, ExportCommandExecute, CanExportAsPlistCommandCanDo));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.ExportAsScript, ExportCommandExecute, (sender, e) => e.CanExecute = SectionCollection.Sections.Any(section => section.PayloadViewModels.Any(payloadViewModel => payloadViewModel.CanExportAsScript))));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.CopyAsPlist, CopyCommandExecute, CanExportAsPlistCommandCanDo));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.CopyAsJSON, CopyCommandExecute, CanExportAsPlistCommandCanDo));
+			CommandBindings.Add(new CommandBinding(GlobalCommands.PopulateDefaultValues, PopulateDefaultValuesCommandExecute, (sender, e) => e.CanExecute = SectionCollection.Sections.Any(section => section.CanPopulateDefaultValues)));
 
 			_SectionContent.AllowDrop = true;
 			_SectionContent.DragEnter += SectionContent_DragOver;
@@ -41,6 +41,9 @@ namespace brireBex
 			_SectionContent.DragLeave += (sender, e) => _DraggingBorder.Visibility = Visibility.Collapsed;
 			_SectionContent.Drop += SectionContent_Drop;
 		}
+
+		// Asked on every command requery, so it only looks for one exportable payload.
+		void CanExportAsPlistCommandCanDo(object sender, CanExecuteRoutedEventArgs e) => e.CanExecute = SectionCollection.Sections.Any(section => section.CanExportPayloadsAsPlist);
 
 		List<PayloadViewModel> RemovablePayloadViewModels => SectionCollection.Sections.Where(section => section.CanRemovePayload).SelectMany(section => section.PayloadViewModels).ToList();
 

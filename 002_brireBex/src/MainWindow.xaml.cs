@@ -278,11 +278,12 @@ namespace brireBex
 		void CheckRepositoryUpdatesCommandExecute(object sender, ExecutedRoutedEventArgs e)
 		{
 			// The dialog follows the lined-up repository if there is one, else the main one.
-			((Application.Current as App)?.LinedUpManifestRepository as UpdatingManifestRepository ?? (Application.Current as App)?.MainManifestRepository as UpdatingManifestRepository)?.InitiateUpdatesCheck();
+			var app = (App)Application.Current;
+			(app.LinedUpManifestRepository as UpdatingManifestRepository ?? app.MainManifestRepository as UpdatingManifestRepository)?.InitiateUpdatesCheck();
 			if (ManifestUpdatesController.ShowDialog(this)?.ReloadProfileWhenClosed == true) ReopenDocument();
 		}
 
-		void CheckRepositoryUpdatesCommandCanDo(object sender, CanExecuteRoutedEventArgs e) => e.CanExecute = Settings.Default.manifestRepositoryType == "online";
+		void CheckRepositoryUpdatesCommandCanDo(object sender, CanExecuteRoutedEventArgs e) => ((App)Application.Current).CheckRepositoryUpdatesCommandCanDo(sender, e);
 
 		/// <summary>
 		/// The document opens again in a new process, as App opens documents, and this window
