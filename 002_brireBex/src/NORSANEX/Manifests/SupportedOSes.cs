@@ -52,7 +52,7 @@ namespace NORSANEX.Manifests
         /// True when the model's introduction is a version later than the given one, so the item
         /// is not yet available there. An empty version counts as 0, the earliest.
         /// </summary>
-        public bool IntroducedOn(Models model, string version) => IsVersion(this[model]?.Introduced) && CompareVersions(this[model].Introduced, version ?? "") > 0;
+        public bool IntroducedOn(Models model, string version) => IsVersion(this[model]?.Introduced) && (int)brireBex.Utilities.CompareVersionStrings(this[model].Introduced, version ?? "") > 0;
 
         /// <summary>
         /// True when the model's deprecation is a version at or before the given one.
@@ -102,22 +102,7 @@ namespace NORSANEX.Manifests
 
         private static bool IsVersion(string version) => version != null && version != "all" && version != "n/a";
 
-        private static bool IsAtOrBefore(string itemVersion, string version) => IsVersion(itemVersion) && CompareVersions(itemVersion, version ?? "") <= 0;
+        private static bool IsAtOrBefore(string itemVersion, string version) => IsVersion(itemVersion) && (int)brireBex.Utilities.CompareVersionStrings(itemVersion, version ?? "") <= 0;
 
-        /// <summary>
-        /// Dotted numbers compared segment by segment; the shorter is padded with zeros and a
-        /// non-numeric segment counts as 0.
-        /// </summary>
-        private static int CompareVersions(string first, string second)
-        {
-            var firstVector = first.Split('.').Select(segment => int.TryParse(segment, out var number) ? number : 0).ToList();
-            var secondVector = second.Split('.').Select(segment => int.TryParse(segment, out var number) ? number : 0).ToList();
-            for (int i = 0; i < Math.Max(firstVector.Count, secondVector.Count); i++)
-            {
-                var comparison = (i < firstVector.Count ? firstVector[i] : 0).CompareTo(i < secondVector.Count ? secondVector[i] : 0);
-                if (comparison != 0) return comparison;
-            }
-            return 0;
-        }
     }
 }
