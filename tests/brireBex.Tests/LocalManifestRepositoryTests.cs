@@ -74,7 +74,6 @@ namespace brireBex.Tests
             var general = PFMSerialization.DeserializeFromXMLPlistFile(repository.EnumerateStandardizedManifests()[0].LocalPath);
             Assert.Equal("", general.Domain);
             Assert.Null(general.Subkeys.Single().DefaultValue);
-            Assert.False(general.Subkeys.Single().UserVisible);
 
             var manifest = PFMSerialization.DeserializeFromXMLPlistFile(repository.EnumerateStandardizedManifests()[1].LocalPath);
             Assert.Equal(1u, manifest.SortPriority);
@@ -89,6 +88,26 @@ namespace brireBex.Tests
             Assert.Equal(1L, mode.DefaultValue);
             Assert.True(manifest.Subkeys[2].Ghost);
             Assert.False(manifest.Subkeys[0].UserVisible);
+        }
+
+        // General keeps its Name, Description, Identifier and Organization fields, as the bundled
+        // one shows them, while a payload domain's common keys are hidden.
+        [Fact]
+        public async Task GeneralKeepsItsCommonKeysVisible()
+        {
+            Directory.CreateDirectory(Source);
+            var keys = new NSArray(new[] { "PayloadDisplayName", "PayloadDescription", "PayloadIdentifier", "PayloadOrganization" }.Select(name => (NSObject)Key(name, "string")).ToArray());
+            foreach (var domain in new[] { "", "com.example.payload" })
+            {
+                File.WriteAllText(Path.Combine(Source, domain + ".plist"), new NSDictionary { { "pfm_domain", domain }, { "pfm_title", "Title" }, { "pfm_subkeys", keys } }.ToXmlPropertyList());
+            }
+            var repository = new LocalManifestRepository(Storage, new Uri(Source)) { StandardizationSettings = new StandardizationSettings { HidePayloadTopLevelKeys = true } };
+            await repository.CheckForUpdatesAndUpdateAsync(CancellationToken.None);
+
+            var manifests = repository.EnumerateStandardizedManifests().Select(uri => PFMSerialization.DeserializeFromXMLPlistFile(uri.LocalPath)).ToList();
+            Assert.Equal(new[] { "", "com.example.payload" }, manifests.Select(manifest => manifest.Domain));
+            Assert.All(manifests[0].Subkeys, key => Assert.Null(key.UserVisible));
+            Assert.All(manifests[1].Subkeys, key => Assert.False(key.UserVisible));
         }
 
         // Each unusable folder reports its own exception and leaves the repository not ready.

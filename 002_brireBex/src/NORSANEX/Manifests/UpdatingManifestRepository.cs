@@ -198,7 +198,8 @@ namespace NORSANEX.Manifests
             foreach (var key in (manifest.Get("pfm_subkeys") as List<object> ?? new List<object>()).OfType<Dictionary<string, object>>())
             {
                 var name = key.Get("pfm_name") as string;
-                if (settings.HidePayloadTopLevelKeys && CommonPayloadKeyNames.Contains(name))
+                // General shows its own Name, Description, Identifier and Organization.
+                if (settings.HidePayloadTopLevelKeys && domain != GlobalConstants.GeneralConfigurationDomainString && CommonPayloadKeyNames.Contains(name))
                 {
                     key["pfm_cydatra_user_visible"] = false;
                     if (name == "PayloadUUID") key["pfm_cydatra_default_generate"] = "uuid";
