@@ -282,6 +282,7 @@ namespace brireBex.Prototype
 			if (payloadIdentifierCommonKey != null)
 			{
 				payloadIdentifierCommonKey["pfm_default"] = domainString;
+				template["pfm_subkeys"] = PFMSerialization.PlistObject(commonKeysBranched);
 			}
 			
 			//This is not exactly correct ("pfm_*" are metadata for the manifest, not for the domain), but it's not a problem here because
