@@ -13,9 +13,10 @@ namespace brireBex.Tests
     public class PayloadCommandsTests
     {
         // A new payload gets only required defaults, so its type, identifier prefix and version
-        // must be required and default to the domain.
+        // must be required and default to the domain, and its name to the title, which a second
+        // payload of the type numbers.
         [Fact]
-        public void BundledPayloadManifestsGiveNewPayloadsTheirTypeIdentifierAndVersion()
+        public void BundledPayloadManifestsGiveNewPayloadsTheirTypeIdentifierVersionAndName()
         {
             foreach (var path in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Manifests"), "*.plist").Where(path => Path.GetFileName(path) != ".plist"))
             {
@@ -23,7 +24,8 @@ namespace brireBex.Tests
                 var keys = manifest.Subkeys.ToDictionary(key => key.Name);
                 Assert.Equal(manifest.Domain, keys["PayloadType"].DefaultValue);
                 Assert.Equal(manifest.Domain, keys["PayloadIdentifier"].DefaultValue);
-                Assert.All(new[] { "PayloadType", "PayloadIdentifier", "PayloadVersion" }, name => Assert.True(keys[name].Required));
+                Assert.Equal(manifest.Title, keys["PayloadDisplayName"].DefaultValue);
+                Assert.All(new[] { "PayloadType", "PayloadIdentifier", "PayloadVersion", "PayloadDisplayName" }, name => Assert.True(keys[name].Required));
             }
         }
 
