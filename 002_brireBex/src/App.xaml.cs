@@ -225,7 +225,7 @@ namespace brireBex
 				Document = new ProfileDocumentBundled();
 				// A transient document's window is closed after other profiles are opened from it.
 				Document.IsTransient = true;
-			} else if (e.Args.Count() == 1 && e.Args[0] is string arg1Path && (File.Exists(arg1Path) && new Uri(arg1Path) is Uri arg1Uri))
+			} else if (e.Args.Count() == 1 && e.Args[0] is string arg1Path && (File.Exists(arg1Path) && new Uri(Path.GetFullPath(arg1Path)) is Uri arg1Uri))
 			{
 				Document = new ProfileDocumentBundled();
 
