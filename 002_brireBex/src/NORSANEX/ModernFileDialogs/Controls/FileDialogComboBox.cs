@@ -6,8 +6,12 @@ namespace NORSANEX.ModernFileDialogs.Controls
         {
         }
 
+        /// <summary>
+        /// Built with items, it starts with the first one selected, in the dialog too.
+        /// </summary>
         public FileDialogComboBox(string[] items) : base(items)
         {
+            if (items.Length > 0) SelectedIndex = 0;
         }
 
         internal override void AddList(IFileDialogCustomize customize)
