@@ -119,7 +119,9 @@ namespace brireBex
 				if (suppress) Settings.Default.noticeSuppressMalformedPayloadsRemoved = true;
 			}
 
-			if (NonIOS15SilentInstallationCompatibilityToReportOnActivation is { Count: > 0 })
+			// Only what makeIOS15SilentInstallationCompatible fixes is reported; a missing UUID or
+			// identifier would bring the alert back after Fix and Save.
+			if (NonIOS15SilentInstallationCompatibilityToReportOnActivation?.Any(error => error is NonUniquePayloadUUIDFoundException or NonUniquePayloadIdentifierFoundException or IdentifierValueEqualsItsDefaultException) == true)
 			{
 				if (Box.Warning(MainStrings.IOS15SilentInstallIncompatibility_Error_Info, MainStrings.IOS15SilentInstallIncompatibility_Error_Title, [MainStrings.FixAndSave_UserReply, MainStrings.Dismiss_UserReply], this) == Box.Response.First)
 				{
