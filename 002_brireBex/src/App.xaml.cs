@@ -218,6 +218,13 @@ namespace brireBex
 
 			CleanUpManifestRepositoriesLocalStorageDirectories();
 
+			// A hosting program starts this one as a child process and names itself in the
+			// environment, as the arguments hold only the profile; unknown hosts are ignored.
+			if (Environment.GetEnvironmentVariable("BRIREBEX_HOST_ID") is string hostID && GlobalConstants.AcceptableHostIDs.Contains(hostID))
+			{
+				HostID = hostID;
+			}
+
 			// Zero arguments give a new transient document. One existing file is opened. One
 			// missing file exits with FileNotFound, and anything else exits with TooManyArguments.
 			if (e.Args.Count() == 0)

@@ -78,6 +78,8 @@ namespace brireBex
 			profile.ConfigurationPayloads.CollectionChanged += (sender, e) => Dispatcher.BeginInvoke(RefreshSections);
 			FieldDisplaySettingsChanged();
 			BindPayloadCommands();
+			// Hosted mode (App.HostID) offers Save and Close and shows the hosted panel.
+			_HostedSaveAndCloseMenuItem.Visibility = _HostedDialoguePanel.Visibility = (Application.Current as App)?.HostID != null ? Visibility.Visible : Visibility.Collapsed;
 
 			_Toolbar.SearchField.TextChanged += (sender, e) =>
 			{
