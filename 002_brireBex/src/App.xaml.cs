@@ -218,6 +218,13 @@ namespace brireBex
 
 			CleanUpManifestRepositoriesLocalStorageDirectories();
 
+			// A hosting program starts this one as a child process and names itself in the
+			// environment, as the arguments hold only the profile; unknown hosts are ignored.
+			if (Environment.GetEnvironmentVariable("BRIREBEX_HOST_ID") is string hostID && GlobalConstants.AcceptableHostIDs.Contains(hostID))
+			{
+				HostID = hostID;
+			}
+
 			// Zero arguments give a new transient document. One existing file is opened. One
 			// missing file exits with FileNotFound, and anything else exits with TooManyArguments.
 			if (e.Args.Count() == 0)
@@ -225,7 +232,7 @@ namespace brireBex
 				Document = new ProfileDocumentBundled();
 				// A transient document's window is closed after other profiles are opened from it.
 				Document.IsTransient = true;
-			} else if (e.Args.Count() == 1 && e.Args[0] is string arg1Path && (File.Exists(arg1Path) && new Uri(arg1Path) is Uri arg1Uri))
+			} else if (e.Args.Count() == 1 && e.Args[0] is string arg1Path && (File.Exists(arg1Path) && new Uri(Path.GetFullPath(arg1Path)) is Uri arg1Uri))
 			{
 				Document = new ProfileDocumentBundled();
 

@@ -78,6 +78,8 @@ namespace brireBex
 			profile.ConfigurationPayloads.CollectionChanged += (sender, e) => Dispatcher.BeginInvoke(RefreshSections);
 			FieldDisplaySettingsChanged();
 			BindPayloadCommands();
+			// Hosted mode (App.HostID) offers Save and Close and shows the hosted panel.
+			_HostedSaveAndCloseMenuItem.Visibility = _HostedDialoguePanel.Visibility = (Application.Current as App)?.HostID != null ? Visibility.Visible : Visibility.Collapsed;
 
 			_Toolbar.SearchField.TextChanged += (sender, e) =>
 			{
@@ -119,7 +121,9 @@ namespace brireBex
 				if (suppress) Settings.Default.noticeSuppressMalformedPayloadsRemoved = true;
 			}
 
-			if (NonIOS15SilentInstallationCompatibilityToReportOnActivation is { Count: > 0 })
+			// Only what makeIOS15SilentInstallationCompatible fixes is reported; a missing UUID or
+			// identifier would bring the alert back after Fix and Save.
+			if (NonIOS15SilentInstallationCompatibilityToReportOnActivation?.Any(error => error is NonUniquePayloadUUIDFoundException or NonUniquePayloadIdentifierFoundException or IdentifierValueEqualsItsDefaultException) == true)
 			{
 				if (Box.Warning(MainStrings.IOS15SilentInstallIncompatibility_Error_Info, MainStrings.IOS15SilentInstallIncompatibility_Error_Title, [MainStrings.FixAndSave_UserReply, MainStrings.Dismiss_UserReply], this) == Box.Response.First)
 				{
