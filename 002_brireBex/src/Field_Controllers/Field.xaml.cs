@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -245,6 +246,7 @@ namespace brireBex.Field_Controllers
                     _StackPanel.Children.Remove(_Description);
                     int index = _StackPanel.Children.IndexOf(_detailsRow);
                     _StackPanel.Children.Insert(index, _Description);
+                    _Description.SetBinding(VisibilityProperty, new Binding(nameof(FieldViewModel.ShowBooleanDescription)) { Converter = new BooleanToVisibilityConverter() });
                 }
                 
                 instrument.DataContext = preferenceKey;

@@ -83,6 +83,7 @@ namespace brireBex.ViewModels
 				return FieldDisplaySettings?.ShowSupervisionTag ?? true;
 			}
 		}
+		public bool ShowBooleanDescription { get { return FieldDisplaySettings?.ShowBooleanDescription ?? true; } }
 		public bool ShowFieldPlatforms
 		{
 			get { return showFieldPlatforms; }
@@ -202,6 +203,10 @@ namespace brireBex.ViewModels
 			if (FieldDisplaySettings?.ShowRequirementTag != oldSettings?.ShowRequirementTag)
 			{
 				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShowRequirementTag)));
+			}
+			if (FieldDisplaySettings?.ShowBooleanDescription != oldSettings?.ShowBooleanDescription)
+			{
+				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShowBooleanDescription)));
 			}
 			// Platforms show unless tags are off, or unless "only when different" is on and the
 			// domain's OS set equals the key's.
