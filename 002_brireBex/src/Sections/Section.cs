@@ -421,6 +421,10 @@ namespace brireBex.Sections
             if (SectionViewController != null)
             {
                 SectionViewController.AddPayload(payloadViewModel);
+                if (fieldDisplaySettings is Settings_Objects.FieldDisplaySettings fds)
+                {
+                    SectionViewController.FieldDisplaySettingsChanged(fds);
+                }
             }
             else
             {
