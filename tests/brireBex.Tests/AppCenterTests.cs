@@ -38,14 +38,14 @@ namespace brireBex.Tests
             Assert.False(AppCenter.IsAccessProblemException(new IOException("Access to the path is denied.")));
         }
 
-        // The rule looks for the system's English message in the stack trace text, of the
+        // The rule looks for the system's English message in the message text, of the
         // exception or of its inner exception.
         [Fact]
-        public void DiskSpaceIsRecognisedFromTheStackTraceText()
+        public void DiskSpaceIsRecognisedFromTheMessageText()
         {
-            Assert.True(AppCenter.IsDiskSpaceException(new TracedException("System.IO.IOException: There is not enough space on the disk.")));
-            Assert.True(AppCenter.IsDiskSpaceException(new Exception("x", new TracedException("There is not enough space on the disk. at Write()"))));
-            Assert.False(AppCenter.IsDiskSpaceException(new TracedException("at System.IO.FileStream.Write()")));
+            Assert.True(AppCenter.IsDiskSpaceException(new IOException("There is not enough space on the disk. : 'C:\\x.mobileconfig'")));
+            Assert.True(AppCenter.IsDiskSpaceException(new Exception("x", new IOException("There is not enough space on the disk."))));
+            Assert.False(AppCenter.IsDiskSpaceException(new TracedException("There is not enough space on the disk.")));
         }
     }
 }

@@ -192,14 +192,14 @@ namespace DevKit.AppCenter
         }
         
         /// <summary>
-        /// Matches the message text inside the stack trace string. The match depends on the English
+        /// Matches the exception message text. The match depends on the English
         /// wording, so a localized runtime may not match.
         /// </summary>
         public bool IsDiskSpaceException(Exception e)
         {
-            if (e.StackTrace?.Contains("There is not enough space on the disk.") == true)
+            if (e.Message?.Contains("There is not enough space on the disk.") == true)
                 return true;
-            if (e.InnerException?.StackTrace?.Contains("There is not enough space on the disk.") == true)
+            if (e.InnerException?.Message?.Contains("There is not enough space on the disk.") == true)
                 return true;
             return false;
         }
