@@ -132,10 +132,11 @@ namespace DevKit.AppCenter
         private IEnumerable<ErrorAttachmentLog> GetErrorAttachments(Microsoft.AppCenter.Crashes.ErrorReport report)
         {
             var attachments = new List<ErrorAttachmentLog>();
-            if (Feedback == null || Feedback.Length == 0)
+            var feedback = Dispatcher.Invoke(() => Feedback);
+            if (feedback == null || feedback.Length == 0)
                 return attachments;
             
-            attachments.Add(ErrorAttachmentLog.AttachmentWithText(Feedback, "feedback.txt"));
+            attachments.Add(ErrorAttachmentLog.AttachmentWithText(feedback, "feedback.txt"));
             return attachments;
         }
         
