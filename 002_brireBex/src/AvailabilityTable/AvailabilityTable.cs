@@ -54,8 +54,7 @@ public class AvailabilityTable : Grid
     private void AvailabilityTable_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         // Hidden when the context isn't a non-empty list or has no Introduced row, since columns
-        // come from that row. The Visibility set here is never reset to visible on a later valid
-        // context.
+        // come from that row. A later valid context makes the table visible again.
         if (!(DataContext is List<AvailabilityItem> availabilityItems) ||
             availabilityItems.Count <= 0 ||
             availabilityItems.FirstOrDefault(item => item.Qualifier == AvailabilityItem.GetAvailabilityItemQualifier("Introduced")) is not { } introducedItem ||
@@ -66,6 +65,7 @@ public class AvailabilityTable : Grid
             return;
         }
         
+        Visibility = Visibility.Visible;
         this.ColumnDefinitions.Clear();
         this.RowDefinitions.Clear();
         this.Children.Clear();
