@@ -418,7 +418,7 @@ namespace brireBex.Field_Controllers
             // This functionality could be implemented in relevant methods, but doing it all here means that it's
             // less likely that something would get forgotten and break abruptly later on.
             //
-            if(e.ListChangedType == ListChangedType.ItemChanged)
+            if(e.ListChangedType == ListChangedType.ItemChanged || e.ListChangedType == ListChangedType.ItemAdded)
                 ValidateAndNotifyOfChange();
         }
 
