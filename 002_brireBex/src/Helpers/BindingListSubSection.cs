@@ -47,8 +47,9 @@ namespace brireBex.Helpers
 		public BindingListSubSection(BindingList<T> list)
 		{
 			this.mainList = list;
-			// The view stays unbuilt until the main list raises a handled change or Predicate is
-			// assigned.
+			// The view is built at once and rebuilt when the main list raises a handled change or
+			// Predicate is assigned.
+			FilterMainList(this);
 			list.ListChanged += MainListChanged;
 		}
 
@@ -152,8 +153,8 @@ namespace brireBex.Helpers
 
 		public void Insert(int index, T item)
 		{
-			// An index at or past the main list's length appends to the main list.
-			if (index >= mainList.Count)
+			// An index at or past the view's length appends to the main list.
+			if (index >= filteredList.Count)
 			{
 				mainList.Add(item);
 				return;
@@ -277,8 +278,7 @@ namespace brireBex.Helpers
 		{
 			if (value is T)
 			{
-				int mainListIndex = GetMainListIndex(index);
-				mainList.Insert(mainListIndex, (T)value);
+				Insert(index, (T)value);
 			}
 		}
 
