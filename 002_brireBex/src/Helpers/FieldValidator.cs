@@ -42,7 +42,7 @@ namespace brireBex.Helpers
 
                 if (validationSettings != null) { validationSettings.PropertyChanged -= ValidationSettings_PropertyChanged; }
                 validationSettings = value;
-                value.PropertyChanged += ValidationSettings_PropertyChanged;
+                if (value != null) { value.PropertyChanged += ValidationSettings_PropertyChanged; }
             }
         }
         public string ValueValidationError;
@@ -260,7 +260,7 @@ namespace brireBex.Helpers
                                 // never equals a boxed int, so a list holding ints needs the cast.
                                 // For example, 3.0 matches an entry of int 3 only through (int)3.0
                                 // = 3.
-                                if (!rangeList.Contains(realValue) && !rangeList.Contains((int)realValue))
+                                if (!rangeList.Contains(realValue) && !(realValue % 1 == 0 && rangeList.Contains((int)realValue)))
                                 {
                                     return MainStrings.OutOfRange_ValidationError_Info;
                                 }
@@ -616,7 +616,7 @@ namespace brireBex.Helpers
 
                 if (settings.SupervisionInvalidates)
                 {
-                    if (preferenceKey.Prototype.SupportedOSes[model] is SupportedOS supportedOS)
+                    if (preferenceKey.Prototype.SupportedOSes?[model] is SupportedOS supportedOS)
                     {
                         if (supportedOS.Supervised ?? false)
                         {
