@@ -79,10 +79,10 @@ namespace brireBex.Helpers
 
             // Each level subscribes its own key before checking the value's shape, so a key whose
             // value is not yet the expected type still raises changes.
-            if (payloadContentKey.Value is not Dictionary<string, PreferenceKey> payloadContentDictionary)
+            if (payloadContentKey.Value is not Dictionary<string, object> payloadContentDictionary)
             { return; }
 
-            foreach (var domainDictionaryKey in payloadContentDictionary.Values)
+            foreach (var domainDictionaryKey in payloadContentDictionary.Values.OfType<PreferenceKey>())
             {
                 ObserveMcxModesDictionary(domainDictionaryKey);
             }
@@ -93,10 +93,10 @@ namespace brireBex.Helpers
             mcxModesDictionaryKey.PropertyChanged += PreferenceKey_PropertyChanged;
             observedPreferenceKeys.Add(mcxModesDictionaryKey);
 
-            if (mcxModesDictionaryKey.Value is not Dictionary<string, PreferenceKey> mcxModesDictionary)
+            if (mcxModesDictionaryKey.Value is not Dictionary<string, object> mcxModesDictionary)
             { return; }
 
-            foreach (var mcxModeArrayKey in mcxModesDictionary.Values.Where(
+            foreach (var mcxModeArrayKey in mcxModesDictionary.Values.OfType<PreferenceKey>().Where(
                 preferenceKey =>
                     preferenceKey.Prototype.Name != null && mcxModes.Contains(preferenceKey.Prototype.Name)))
             {
@@ -109,7 +109,7 @@ namespace brireBex.Helpers
             mcxModeArrayKey.PropertyChanged += PreferenceKey_PropertyChanged;
             observedPreferenceKeys.Add(mcxModeArrayKey);
 
-            if (mcxModeArrayKey.Value is not List<PreferenceKey> mcxSettings)
+            if (mcxModeArrayKey.Value is not BindingList<PreferenceKey> mcxSettings)
             { return; }
 
             foreach (var mcxSettingsDictionaryKey in mcxSettings)
@@ -141,12 +141,14 @@ namespace brireBex.Helpers
         }
 
         /// <summary>
-        /// Only Value changes matter. The subscriptions are not rebuilt here, so keys added under
-        /// an observed branch are not observed afterwards.
+        /// Only Value changes matter. The subscriptions are rebuilt here, so keys added under
+        /// an observed branch are observed afterwards.
         /// </summary>
         private void PreferenceKey_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName != "Value") { return; }
+
+            ResetObservations();
 
             // Update dependents of the payload
             MCXPayloadsChangedCallback(payload);
