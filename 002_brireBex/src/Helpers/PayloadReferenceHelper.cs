@@ -139,6 +139,17 @@ namespace brireBex.Helpers
                             newItem => (newItem.GetUUIDKey()?.Value as string) == (referredPayload.GetUUIDKey()?.Value as string))
                         is Payload replacementPayload)
                     {
+                        this.referredPayload = null;
+                        if (trackedConfiguredPayloads is not null)
+                        {
+                            trackedConfiguredPayloads.CollectionChanged -= ConfiguredPayloads_CollectionChanged;
+                            trackedConfiguredPayloads = null;
+                        }
+                        if (trackedUUIDKey != null)
+                        {
+                            trackedUUIDKey.PropertyChanged -= ReferredUUIDKey_PropertyChanged;
+                            trackedUUIDKey = null;
+                        }
                         ReferringKey_PropertyChanged(this, new PropertyChangedEventArgs("Value"));
                         return;
                     }
