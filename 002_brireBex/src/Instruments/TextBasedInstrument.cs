@@ -100,6 +100,11 @@ namespace brireBex.Instruments {
 						BindingModeShouldChangeOnFocus = null;
 					}
 				}
+				if (ValueConverter is ArrayToX500NameStringValueConverter keptToX500) {
+					keptToX500.RootPreferenceKey = preferenceKeyNew;
+				} else if (ValueConverter is StringsArrayToCommaDelimitedStringValueTransformer keptToCSList) {
+					keptToCSList.RootPreferenceKey = preferenceKeyNew;
+				}
 			}
 			// Runs on every data context change, including to a non-key context, which clears the
 			// placeholder.
@@ -365,13 +370,16 @@ namespace brireBex.Instruments {
 						e.Handled = !ValidateNewText(current_sender, " ");
 					}
 				}
-				break;
-			default:
-				// Alt+Return inserts a line break for kinds other than string and data; any other
-				// key goes on unhandled.
+				// Alt+Return inserts a line break for string and data kinds only.
 				if (Keyboard.Modifiers == ModifierKeys.Alt && Keyboard.IsKeyDown(Key.Return)) {
 					AddText(control, "\r\n");
 					e.Handled = true;
+				}
+				break;
+			default:
+				// Spaces are validated for all other kinds too; any other key goes on unhandled.
+				if (e.Key == Key.Space) {
+					e.Handled = !ValidateNewText(control, " ");
 				}
 				break;
 			}
