@@ -212,7 +212,7 @@ namespace brireBex.Model
                             var rangeData = rangeItem as List<byte>;
                             if (rangeData != null)
                             {
-                                if (targetData == rangeData)
+                                if (targetData.SequenceEqual(rangeData))
                                     return true;
                             }
                         }
