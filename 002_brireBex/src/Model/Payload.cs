@@ -484,7 +484,7 @@ namespace brireBex.Model
         /// <summary>
         /// The map goes from old identifier to new. Only keys whose prototype declares payload
         /// references are rewritten, and only on an exact whole-string match. Arrays are searched
-        /// only when the value is a List&lt;Object&gt;.
+        /// when the value is any enumerable collection.
         /// </summary>
         public void ReplaceIdentifierReferences(Dictionary<String, String> map, List<PreferenceKey> preferenceKeys = null)
         {
@@ -502,7 +502,7 @@ namespace brireBex.Model
                 }
 
                 if (preferenceKey.Prototype.Kind == PFMKeyPrototype.Kinds.array
-                    && preferenceKey.Value is List<Object> subArray)
+                    && preferenceKey.Value is System.Collections.IEnumerable subArray)
                 {
                     this.ReplaceIdentifierReferences(map, subArray.OfType<PreferenceKey>().ToList());
                 }
