@@ -59,11 +59,11 @@ namespace brireBex.Model
 
 		public static bool operator ==(SigningIdentityDescriptor lhs, SigningIdentityDescriptor rhs)
 		{
-			// Two null references compare unequal here, so "a == null" is false even when a is
-			// null; use "is null" to test for null.
+			// Two null references compare equal here; a null and a non-null reference compare
+			// unequal.
 			if ((object)lhs is null || (object)rhs is null)
 			{
-				return false;
+				return (object)lhs is null && (object)rhs is null;
 			}
 
 			return lhs.Equals(rhs);
