@@ -101,7 +101,11 @@ namespace NORSANEX.UICustom.Popover
 			PreviewKeyDown += _PopoverWindow_PreviewKeyDown;
 
             if (element != null && element.Window() != null)
-                element.Window().LocationChanged += _OnParentWindowLocationChanged;
+            {
+                var parentWindow = element.Window();
+                parentWindow.LocationChanged += _OnParentWindowLocationChanged;
+                Closed += (s, e) => parentWindow.LocationChanged -= _OnParentWindowLocationChanged;
+            }
 
 			// Before load this returns early; the real placement happens in _OnLoaded once arrow
 			// sizes are known.
