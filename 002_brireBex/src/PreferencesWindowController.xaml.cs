@@ -239,6 +239,15 @@ namespace brireBex
             // The IsValidatingRepositorySettings guard matters: once validation has finished,
             // ResetRepositoryValidation calls Close again, and this check sends that second pass
             // past the online branch to the save step instead of starting another validation.
+            if (currentController.ViewManifestRepositorySettings.ManifestRepositoryType == "online" && this.IsValidatingRepositorySettings
+                && ValidatingManifestRepository is GitHubManifestRepository pendingRepository
+                && pendingRepository.Status.ValidationStatus == GitHubRepositoryStatus.ValidationStatuses.Indeterminate)
+            {
+                // validation is still running; the window closes once it has finished
+                e.Cancel = true;
+                return;
+            }
+
             if (currentController.ViewManifestRepositorySettings.ManifestRepositoryType == "online" && !this.IsValidatingRepositorySettings)
             {
                 bool isAddressValid = GitHubManifestRepository.IsAddressValid(currentController.ViewManifestRepositorySettings.OnlineManifestRepositoryAddress);
@@ -367,7 +376,7 @@ namespace brireBex
 
             // A finished validation that came back Invalid blocks the save in the same way as a
             // bad local folder.
-            if (ValidatingManifestRepository is GitHubManifestRepository gitHubMnfRepository && gitHubMnfRepository.Status.ValidationStatus == GitHubRepositoryStatus.ValidationStatuses.Invalid)
+            if (currentController.ViewManifestRepositorySettings.ManifestRepositoryType == "online" && ValidatingManifestRepository is GitHubManifestRepository gitHubMnfRepository && gitHubMnfRepository.Status.ValidationStatus == GitHubRepositoryStatus.ValidationStatuses.Invalid)
             {
                 var response = DevKit.Alert.Box.Error("A preference manifest repository could not be found at the address and branch name provided.", "", new System.Collections.Generic.List<string>() { "Revert to previous settings", "Change" }, this);
                 if (response == DevKit.Alert.Box.Response.Stop)
