@@ -196,6 +196,8 @@ namespace brireBex.Tests
             Assert.False(rangeCondition.SupportsPreferenceType(KeySchema.DataTypes.dictionary));
             Assert.True(containsCondition.SupportsPreferenceType(KeySchema.DataTypes.array));
             Assert.False(containsCondition.SupportsPreferenceType(KeySchema.DataTypes.date));
+            var presenceCondition = TargetCondition.NewTargetConditionPrototype(new Dictionary<string, object> { { "pfm_target", "A" }, { "pfm_present", true } });
+            Assert.True(presenceCondition.SupportsPreferenceType(KeySchema.DataTypes.dictionary));
         }
 
         // Integers arrive boxed as long from manifests and as int from JSON; both compare by value.

@@ -73,7 +73,7 @@ namespace NORSANEX.Manifests
             {
                 case KeySchema.DataTypes.dictionary:
                     if (RangeList != null || NotRangeList != null || ContainsAny != null || NotContainsAny != null) { return false; }
-                    return false;
+                    break;
 
                 case KeySchema.DataTypes.array:
                     if (RangeList != null || NotRangeList != null) { return false; }
