@@ -339,9 +339,9 @@ namespace NORSANEX.Manifests
 								}
 								break;
 							case "pfm_platforms":
-								if (entry.Value is string platforms)
+								if (entry.Value is string || entry.Value is List<object>)
 								{
-									convertedSubkeyEntryDictionary["pfm_cydatra_platforms"] = platforms;
+									convertedSubkeyEntryDictionary["pfm_cydatra_platforms"] = entry.Value;
 								}
 								break;
 							case "pfm_n_platforms":
