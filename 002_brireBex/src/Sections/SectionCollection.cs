@@ -96,6 +96,15 @@ namespace brireBex.Sections
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
+                    // Payloads that are shown or observed but no longer in the sender are removed
+                    // first. The root payload is not part of the sender and is kept.
+                    var clearedPayloads = PayloadViewModels.Select(viewModel => viewModel.OriginatingPayload)
+                        .Concat(managedClientPayloadObservers.Select(observer => observer.payload))
+                        .Where(candidate => !(candidate is null) && candidate != profile?.RootPayload && !payloads.Contains(candidate))
+                        .Distinct().ToList();
+                    if (clearedPayloads.Count > 0)
+                        PayloadsRemovedFromProfile(clearedPayloads);
+
                     // Reset re-adds every payload in the sender. AddPayloadViewModels skips
                     // descriptors that already have a view model, so payloads already shown are
                     // not duplicated.
