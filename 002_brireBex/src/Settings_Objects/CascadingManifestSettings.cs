@@ -13,9 +13,11 @@ namespace brireBex.Settings_Objects
 
         public bool Equals(CascadingManifestSettings other)
         {
-            // Compares the set references, not their contents, so two separately built sets with
-            // the same platforms are not equal.
-            return (this.supportedPlatforms == other.supportedPlatforms);
+            // Compares the set contents, so two separately built sets with
+            // the same platforms are equal.
+            return ReferenceEquals(this.supportedPlatforms, other.supportedPlatforms)
+                || (this.supportedPlatforms != null && other.supportedPlatforms != null
+                    && this.supportedPlatforms.SetEquals(other.supportedPlatforms));
         }
 
         #endregion
