@@ -35,7 +35,7 @@ namespace brireBex.SigningAndEncryption {
         /// This HResult makes Sign retry, embedding only the end certificate.
         /// </summary>
         const int UntrustedRootHResult = -2146762486;
-        const uint NteUserCancelled = 0x80090006u;
+        const uint NteUserCancelled = 0x80090036u;
         const uint ScardCancelledByUser = 0x8010006Eu;
         const uint ErrorCancelled = 0x800704C7u;
 
