@@ -228,6 +228,8 @@ namespace brireBex
                     if (char.IsUpper(character) && char.IsLower(penultimateChar.Value))
                     {
                         resultName += $" {character}";
+                        antepenultimateChar = penultimateChar;
+                        penultimateChar = character;
                         continue;
                     }
                     // Splits an acronym from the next word: "VPNType" gives "VPN Type" by moving
@@ -235,6 +237,8 @@ namespace brireBex
                     if (char.IsLower(character) && char.IsUpper(penultimateChar.Value) && antepenultimateChar.HasValue && char.IsUpper(antepenultimateChar.Value))
                     {
                         resultName = resultName.Remove(resultName.Length - 1) + $" {penultimateChar.Value}{character}";
+                        antepenultimateChar = penultimateChar;
+                        penultimateChar = character;
                         continue;
                     }
                     resultName += character;

@@ -42,5 +42,15 @@ namespace brireBex.Tests
         {
             Assert.Equal("com.example.0F4C", PrependPayloadIdentifierPrefix("0F4C"));
         }
+
+        // Keys without a title are shown under their name split into words; an acronym stays
+        // whole before and after the next word.
+        [Fact]
+        public void KeyNameToTitleKeepsAcronymsWhole()
+        {
+            Assert.Equal("Display Name", PFMKeyNameToTitle("displayName"));
+            Assert.Equal("Get URL Value", PFMKeyNameToTitle("getURLValue"));
+            Assert.Equal("VPN Type", PFMKeyNameToTitle("VPNType"));
+        }
     }
 }
