@@ -186,6 +186,9 @@ namespace brireBex.ViewModel
             {
                 FieldValidator = null;
             }
+
+            // Recompute the values derived from both the key and the current display settings.
+            FieldDisplaySettingsChanged(null);
         }
 
         private void FieldValidationStatusChanged(object sender, PropertyChangedEventArgs e)
@@ -231,7 +234,7 @@ namespace brireBex.ViewModel
             }
 
             // The key name shows when the settings ask for it or when it matches the search term.
-            ShowKeyName = FieldDisplaySettings.ShowFieldName || HighlightedTermMatchesName.Count > 0;
+            ShowKeyName = (FieldDisplaySettings?.ShowFieldName ?? false) || HighlightedTermMatchesName.Count > 0;
 
             if (FieldDisplaySettings?.ShowSupervisionTag != oldSettings?.ShowSupervisionTag)
             {
@@ -280,7 +283,7 @@ namespace brireBex.ViewModel
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.ShowRequirementTag)));
             // AreAllDetailsHidden depends on the requirement only while requirement tags are
             // enabled, so it is re-raised just then.
-            if (FieldDisplaySettings.ShowRequirementTag)
+            if (FieldDisplaySettings?.ShowRequirementTag ?? true)
             {
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.AreAllDetailsHidden)));
             }
@@ -307,7 +310,7 @@ namespace brireBex.ViewModel
         private List<NORSANEXRange> AllTermRanges(string fullText)
         {
             var ranges = new List<NORSANEXRange>();
-            var lowerCaseTerm = FieldDisplaySettings.HighlightedTerm;
+            var lowerCaseTerm = FieldDisplaySettings?.HighlightedTerm;
             // Case-insensitive: both strings are lowered. A null term, a term shorter than the
             // minimum length or a null text yields no ranges.
             if (lowerCaseTerm is null || lowerCaseTerm.Length < GlobalConstants.MinimumTermLengthForHighlighting || fullText is null) { return ranges; }
