@@ -138,6 +138,13 @@ namespace brireBex.ViewModels
 			PropertyChanged?.Invoke(this,new PropertyChangedEventArgs(nameof(ShowSupervisionTag)));
 			PropertyChanged?.Invoke(this,new PropertyChangedEventArgs(nameof(ShowRequirementTag)));
 
+			HighlightedTermMatchesTitle = AllTermRanges(PreferenceKey?.Prototype.Title);
+			HighlightedTermMatchesDescription = AllTermRanges(PreferenceKey?.Prototype.DescriptionLine);
+			HighlightedTermMatchesName = AllTermRanges(PreferenceKey?.Prototype.Name);
+			ShowKeyName = (FieldDisplaySettings?.ShowFieldName ?? true) || HighlightedTermMatchesName.Count > 0;
+			ShowFieldPlatforms = (FieldDisplaySettings?.ShowPlatformTag ?? true) && ((FieldDisplaySettings?.ShowPlatformTagOnlyWhenDifferent ?? true) == false || !Equals(FieldDisplaySettings?.DomainSupportedOSes, PreferenceKey?.Prototype.SupportedOSes));
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AreAllDetailsHidden)));
+
 			if (FieldValidator != null)
 				FieldValidator.PropertyChanged -= FieldValidationStatusChanged;
 
@@ -192,9 +199,9 @@ namespace brireBex.ViewModels
 				}
 			}
 
-			// Throws if FieldDisplaySettings was set to null. A name match forces the key name to
+			// Missing FieldDisplaySettings show the key name. A name match forces the key name to
 			// show even when it is turned off.
-			ShowKeyName = FieldDisplaySettings.ShowFieldName || HighlightedTermMatchesName.Count > 0;
+			ShowKeyName = (FieldDisplaySettings?.ShowFieldName ?? true) || HighlightedTermMatchesName.Count > 0;
 
 			if (FieldDisplaySettings?.ShowSupervisionTag != oldSettings?.ShowSupervisionTag)
 			{
@@ -210,7 +217,7 @@ namespace brireBex.ViewModels
 			}
 			// Platforms show unless tags are off, or unless "only when different" is on and the
 			// domain's OS set equals the key's.
-			ShowFieldPlatforms = (FieldDisplaySettings?.ShowPlatformTag ?? true) && ((FieldDisplaySettings?.ShowPlatformTagOnlyWhenDifferent ?? true) == false || !Equals(FieldDisplaySettings.DomainSupportedOSes, PreferenceKey?.Prototype.SupportedOSes));
+			ShowFieldPlatforms = (FieldDisplaySettings?.ShowPlatformTag ?? true) && ((FieldDisplaySettings?.ShowPlatformTagOnlyWhenDifferent ?? true) == false || !Equals(FieldDisplaySettings?.DomainSupportedOSes, PreferenceKey?.Prototype.SupportedOSes));
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AreAllDetailsHidden)));
 		}
 
@@ -230,7 +237,7 @@ namespace brireBex.ViewModels
 		private List<NORSANEXRange> AllTermRanges(string fullText)
 		{
 			List<NORSANEXRange> ranges = new List<NORSANEXRange>();
-			string term = FieldDisplaySettings.HighlightedTerm;
+			string term = FieldDisplaySettings?.HighlightedTerm;
 			if (term == null || term.Length < GlobalConstants.MinimumTermLengthForHighlighting || fullText == null) //min length to for reasonable highlighting
 				return ranges;
 			// Both strings are lowered so indexes in searchableText line up with fullText for the
