@@ -39,8 +39,8 @@ namespace brireBex.View_Controllers
                     case 0:
                         return null;
                     case 1:
-                        // Assumes a list entry is selected whenever the second option is chosen.
-                        return domainsList.SelectedItem.Text;
+                        // With no list entry selected, the payload type is detected automatically.
+                        return domainsList.SelectedItem != null ? domainsList.SelectedItem.Text : null;
                     case 2:
                     default:
                         return manualTextField.Text;
