@@ -252,6 +252,8 @@ namespace brireBex.View_Controllers
             // With no payloads left there is nothing to recolour or expand.
             if (PayloadControllers.Count() == 0)
             {
+                ResetErrorCount();
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DisplayingMultiplePayloads)));
                 return;
             }
 
