@@ -37,7 +37,7 @@ namespace brireBex.View_Controllers.Value_Converters
       {
         if (value is double dVar)
         {
-          valueString = dVar.ToString();
+          valueString = dVar.ToString(culture);
         }
         else
         {
