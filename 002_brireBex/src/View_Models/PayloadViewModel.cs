@@ -251,7 +251,7 @@ namespace brireBex.View_Models
             public PreferenceKey PayloadContentKey { get; }
             public PreferenceKey? MCXModesDictionaryKey { get; set; }
             public PreferenceKey? MCXModeArrayKey { get; set; }
-            public int LocationScore => MCXModeArrayKey != null ? 3 : (MCXModeArrayKey != null ? 2 : 1);
+            public int LocationScore => MCXModeArrayKey != null ? 3 : (MCXModesDictionaryKey != null ? 2 : 1);
             
             public MCXPreferencesLocation(PreferenceKey payloadContentKey)
             {
@@ -363,7 +363,7 @@ namespace brireBex.View_Models
             // Locations are ordered by LocationScore and the first one becomes the target; a null
             // target means no managed-preferences payload exists yet, so a new one is built
             // further down.
-            var sortedMCXPreferencesLocations = mcxPreferencesLocations.OrderBy(location => location.LocationScore).ToList();
+            var sortedMCXPreferencesLocations = mcxPreferencesLocations.OrderByDescending(location => location.LocationScore).ToList();
             var payloadContentKeyDesignumOptional = sortedMCXPreferencesLocations.Count > 0 ? sortedMCXPreferencesLocations[0] as MCXPreferencesLocation? : null;
             
             var preferenceKeysToKeep = new List<PreferenceKey>();
@@ -456,6 +456,7 @@ namespace brireBex.View_Models
                 // MCX Arr Key does not exist
                 var arrayOfAppliedPayloadContent = new BindingList<PreferenceKey>() { mcxPayloadKey };
                 var mcxArrayKey = new PreferenceKey(mcxModeSubkeyPrototype, arrayOfAppliedPayloadContent);
+                mcxPayloadKey.ParentKey = mcxArrayKey;
 
                 if (payloadContentKeyDesignumOptional?.MCXModesDictionaryKey is {} mcxModesDictionaryKey) {
                     // MCX Dictionary Key exists
@@ -474,6 +475,7 @@ namespace brireBex.View_Models
                         { newModeStringRepresentation, mcxArrayKey }
                     };
                     var newMCXModesDictionaryKey = new PreferenceKey(wildcardSubkeyPrototype, mcxModeDictionaryValue);
+                    mcxArrayKey.ParentKey = newMCXModesDictionaryKey;
 
                     if (payloadContentKeyDesignumOptional?.PayloadContentKey is {} payloadContentKey) {
                         // PayloadContent Key exists
@@ -493,6 +495,7 @@ namespace brireBex.View_Models
                             { originalDomainString, newMCXModesDictionaryKey }
                         };
                         var newPayloadContentKey = new PreferenceKey(payloadContentKeyPrototype, payloadContentDictionaryValue);
+                        newMCXModesDictionaryKey.ParentKey = newPayloadContentKey;
                         // The new payload holds only PayloadContent. Any other common keys come
                         // from the Payload constructor, not from here.
                         var managedPayload = new Payload(managedPreferencesDomainPrototype, new List<PreferenceKey>() { newPayloadContentKey }, unwrappedProfile);
