@@ -351,7 +351,7 @@ namespace brireBex.Views
                         return int.MaxValue;
                     }
                 })
-                .ToImmutableSortedDictionary()
+                .ToList()
             )
             {
                 var platformTag = new PlatformTag
