@@ -135,13 +135,13 @@ namespace brireBex
 							if (Utilities.CompareVersionStrings(lastShortVersionString, "2.0") == Utilities.ComparisonResult.OrderedAscending)
 							{
 								// Convert the identity for code signing in document defaults to a descriptor
-								if (Settings.Default.preferencesDefaultsSigningIdentity is string backupflowEntitySeralNumber)
+								if (Settings.Default.preferencesDefaultsSigningIdentity is string commonName)
 								{
 									// With no matching identity, nothing is saved and the 2.1 step
 									// keeps the 1.x values.
-									if (SigningServices.GetSigningIdentityDescriptorMatchingCommonName(backupflowEntitySeralNumber) is SigningIdentityDescriptor newBackupflowEntitySeralNumber)
+									if (SigningServices.GetSigningIdentityDescriptorMatchingCommonName(commonName) is SigningIdentityDescriptor signingIdentityDescriptor)
 									{
-										SaveSigningIdentityToSettings(newBackupflowEntitySeralNumber);
+										SaveSigningIdentityToSettings(signingIdentityDescriptor);
 									}
 								}
 								
@@ -610,7 +610,7 @@ namespace brireBex
 
         public static StandardizationSettings GetCommonStandardizationSettings()
 		{
-			string gitHubGeneratedIOFoundationManifestedSupportVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
+			string supportVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
 			// A folder is given only when compatibility mode is on. The trailing separator makes
 			// it resolve as a directory.
 			var cydaTraPESupportDirectory = Settings.Default.maximizeNonStandardManifestCompatibility ? new Uri(Utilities.GetBundleUri(), $"Manifest Support{Path.DirectorySeparatorChar}") : null;
@@ -622,7 +622,7 @@ namespace brireBex
 				SortOrder = GlobalConstants.SectionSortOrder,
 				ScrubThirdPartyPlaceholders = true,
                 SupportSearchDirectory = cydaTraPESupportDirectory,
-				SupportVersion = gitHubGeneratedIOFoundationManifestedSupportVersion
+				SupportVersion = supportVersion
 			};
 		}
 		
@@ -812,11 +812,11 @@ namespace brireBex
 			// Was there only an issuer and serial number in the config? This is the 1.x representation.
 			if (string.IsNullOrEmpty(Settings.Default.preferencesDefaultsSigningIdentity_Thumbprint))
 			{
-				if (Settings.Default.preferencesDefaultsSigningIdentity_SerialNumber is string commonName && string.IsNullOrEmpty(commonName) is false)
+				if (Settings.Default.preferencesDefaultsSigningIdentity_SerialNumber is string serialNumber && string.IsNullOrEmpty(serialNumber) is false)
 				{
 					if (Settings.Default.preferencesDefaultsSigningIdentity_IssuerDN is string issuerName && string.IsNullOrEmpty(issuerName) is false)
 					{
-						if (SigningServices.GetSigningIdentityDescriptorMatching(commonName, issuerName) is SigningIdentityDescriptor convertedIdentity)
+						if (SigningServices.GetSigningIdentityDescriptorMatching(serialNumber, issuerName) is SigningIdentityDescriptor convertedIdentity)
 						{
 							SaveSigningIdentityToSettings(convertedIdentity);
 						}

@@ -102,7 +102,7 @@ namespace brireBex
 
 		void MainWindow_Loaded(object sender, RoutedEventArgs e)
 		{
-			if (shouldBeValueValidatedOnLaunch) IsValid();
+			if (shouldBeValueValidatedOnLaunch) ValidateAndCountInvalidFields();
 			_SectionsListBox.SelectedIndex = 0;
 		}
 
@@ -200,7 +200,7 @@ namespace brireBex
 		/// <summary>
 		/// Validates every payload and returns the number of invalid fields.
 		/// </summary>
-		public int IsValid()
+		public int ValidateAndCountInvalidFields()
 		{
 			int errors = 0;
 			foreach (var sectionViewController in SectionViewControllers)

@@ -374,16 +374,16 @@ namespace brireBex
         /// </summary>
         public static ManifestUpdatesController ShowDialog(Window owner, bool closeAfterUpdatesCheck = false)
         {
-            if (owner is Window ownerViewKitWindow)
+            if (owner is Window ownerWindow)
             {
                 var updatesController = new ManifestUpdatesController
                 {
-                    Owner = ownerViewKitWindow
+                    Owner = ownerWindow
                 };
                 // Example: owner at Top 100, Height 600, dialog Height 200 gives Top 100 + 200 =
                 // 300.
-                updatesController.Top = ownerViewKitWindow.Top + (ownerViewKitWindow.Height - updatesController.Height) / 2;
-                updatesController.Left = ownerViewKitWindow.Left + (ownerViewKitWindow.Width - updatesController.Width) / 2;
+                updatesController.Top = ownerWindow.Top + (ownerWindow.Height - updatesController.Height) / 2;
+                updatesController.Left = ownerWindow.Left + (ownerWindow.Width - updatesController.Width) / 2;
                 updatesController.CloseAfterUpdatesCheck = closeAfterUpdatesCheck;
                 updatesController.ShowDialog();
                 return updatesController;
@@ -398,16 +398,16 @@ namespace brireBex
         /// </summary>
         public static void ShowLastUpdatesDialog(Window owner, List<UpdateResultsItem> lastUpdates)
         {
-            if (owner is Window ownerViewKitWindow)
+            if (owner is Window ownerWindow)
             {
                 var updatesController = new ManifestUpdatesController
                 {
-                    Owner = ownerViewKitWindow,
+                    Owner = ownerWindow,
                     ShowingLastResults = true,
                     UpdatedDomains = new ObservableCollection<UpdateResultsItem>(lastUpdates)
                 };
-                updatesController.Top = ownerViewKitWindow.Top + (ownerViewKitWindow.Height - updatesController.Height) / 2;
-                updatesController.Left = ownerViewKitWindow.Left + (ownerViewKitWindow.Width - updatesController.Width) / 2;
+                updatesController.Top = ownerWindow.Top + (ownerWindow.Height - updatesController.Height) / 2;
+                updatesController.Left = ownerWindow.Left + (ownerWindow.Width - updatesController.Width) / 2;
                 updatesController.ShowDialog();
             }
         }

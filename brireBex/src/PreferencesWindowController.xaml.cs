@@ -90,12 +90,12 @@ namespace brireBex
         void Controller_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // resize
-            if (this.CurrentController is System.Windows.Controls.UserControl cheight)
+            if (this.CurrentController is System.Windows.Controls.UserControl controller)
             {
-                cheight.Loaded -= Controller_Loaded;
+                controller.Loaded -= Controller_Loaded;
                 // 105 is extra height for the window around the content. For example, content 400
                 // tall gives 505, raised to MinHeight and capped at the work area height.
-                var height = cheight.DesiredSize.Height + 105;
+                var height = controller.DesiredSize.Height + 105;
                 height = Math.Max(height, this.MinHeight);
                 // A work area of 0 would otherwise make the height 0.
                 if (System.Windows.SystemParameters.WorkArea.Height > 0)

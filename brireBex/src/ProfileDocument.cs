@@ -331,12 +331,12 @@ namespace brireBex
 			if (Profile is not Profile profile) return;
 
 			// Let the user choose whether to sign it and with which identity, if more than one is available.
-			var sidvm = new SigningIdentitiesViewModel(profile, nameof(Profile.SigningIdentityDescriptor));
+			var signingIdentitiesViewModel = new SigningIdentitiesViewModel(profile, nameof(Profile.SigningIdentityDescriptor));
 			var visualGroup = new FileDialogVisualGroup("Sign profile with:");
 			var comboBox = new FileDialogComboBox();
-			comboBox.Items.Add(sidvm.DoNotSignItem.DisplayName);
+			comboBox.Items.Add(signingIdentitiesViewModel.DoNotSignItem.DisplayName);
 			var identityDescriptors = new List<SigningIdentityDescriptor>();
-			foreach (var content in sidvm.Content)
+			foreach (var content in signingIdentitiesViewModel.Content)
 			{
 				if (content.Kind == SigningIdentityComboBoxItem.ItemKind.Identity && content.Descriptor is SigningIdentityDescriptor descriptor)
 				{
@@ -362,7 +362,7 @@ namespace brireBex
 			visualGroup.Add(comboBox);
 			panel.CustomControls.Add(visualGroup);
 			preparedComboBox = comboBox;
-			sidvm.Dispose();
+			signingIdentitiesViewModel.Dispose();
 
 			// Also let the user choose whether to reset all UUIDs to a fresh set -- but only when the operation will make a copy which won't impact the source file.
 			var shouldOfferResetIdentifiersCheckButton = FileUri != null;
@@ -602,12 +602,12 @@ namespace brireBex
 				// Without a window there is nothing to validate against, and the save goes ahead.
 				if (Window is MainWindow mainWindow)
 				{
-					int shouldSaveAnyway = mainWindow.IsValid();
+					int invalidFieldsCount = mainWindow.ValidateAndCountInvalidFields();
 					// A result above zero means problems were found and is passed on to the
 					// prompt; zero or below continues the save without asking.
-					if (shouldSaveAnyway > 0)
+					if (invalidFieldsCount > 0)
 					{
-						return mainWindow.ReportProfileInvalidOnSaveAndPromptToContinueSave(shouldSaveAnyway);
+						return mainWindow.ReportProfileInvalidOnSaveAndPromptToContinueSave(invalidFieldsCount);
 					}
 				}
 			}

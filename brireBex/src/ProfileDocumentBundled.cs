@@ -240,8 +240,8 @@ namespace brireBex
                 }
                 identifier = resetIdentifier;
             }
-            Uri? settingsDirUri = Helpers.cydaTraPreferencesHelper.Shared.cydaTraLibraryUri;
-            if (settingsDirUri == null)
+            Uri? libraryUri = Helpers.cydaTraPreferencesHelper.Shared.cydaTraLibraryUri;
+            if (libraryUri == null)
             {
                 NotifyLibraryNotFound();
                 return SaveResult.FailedUnknown;
@@ -251,7 +251,7 @@ namespace brireBex
             {
                 // Identifier text can make an invalid relative URI, so construction failure is
                 // reported as a naming problem rather than thrown.
-                problematicFileUri = new Uri(settingsDirUri, identifier + '.' + GlobalConstants.ConfigurationProfileFileExtension);
+                problematicFileUri = new Uri(libraryUri, identifier + '.' + GlobalConstants.ConfigurationProfileFileExtension);
             }
             catch
             {
@@ -347,10 +347,10 @@ namespace brireBex
                         {
                             return SaveResult.FailedUnknown;
                         }
-                        Uri? settingsDirUri = Helpers.cydaTraPreferencesHelper.Shared.cydaTraLibraryUri;
+                        Uri? libraryUri = Helpers.cydaTraPreferencesHelper.Shared.cydaTraLibraryUri;
                         Uri? nextProblematicFileUri;
-                        if (settingsDirUri == null || 
-                            (nextProblematicFileUri = new Uri(settingsDirUri, $"{identifier}.{GlobalConstants.ConfigurationProfileFileExtension}")) == null)
+                        if (libraryUri == null || 
+                            (nextProblematicFileUri = new Uri(libraryUri, $"{identifier}.{GlobalConstants.ConfigurationProfileFileExtension}")) == null)
                         {
                             NotifyLibraryNotFound();
                             return SaveResult.FailedUnknown;
@@ -412,8 +412,8 @@ namespace brireBex
             }
             var profileName = this.GetProfileNamePropertyValue() ?? brireBex.Properties.MainStrings.SavedToCydaTraLibrary_Notice_Fragment;
             string title = brireBex.Properties.MainStrings.SavedToCydaTraLibrary_Notice_Title;
-            var (_, noPingChecked) = DevKit.Alert.Box.Info(string.Format(brireBex.Properties.MainStrings.SavedToCydaTraLibrary_Notice_Info, profileName), title, [brireBex.Properties.MainStrings.OK_UserReply], this.Window, brireBex.Properties.WindowsStrings.SuppressMessage_Checkbox_Label);
-            if (noPingChecked)
+            var (_, suppress) = DevKit.Alert.Box.Info(string.Format(brireBex.Properties.MainStrings.SavedToCydaTraLibrary_Notice_Info, profileName), title, [brireBex.Properties.MainStrings.OK_UserReply], this.Window, brireBex.Properties.WindowsStrings.SuppressMessage_Checkbox_Label);
+            if (suppress)
             {
                 brireBex.Properties.Settings.Default.noticeSuppressSavedToCydaTraLibrary = true;
                 brireBex.Properties.Settings.Default.Save();

@@ -17,10 +17,10 @@ namespace brireBex.Tests
         public UpdaterTests()
         {
             Directory.CreateDirectory(Path.Combine(dataFolder, "updates"));
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-            port.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var prefix = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
             server = new StubServer.Server(prefix, dataFolder);
             DevKit.Properties.Settings.Default.DevKitAppcastAddressOverride = prefix + "updates/appcast.xml";
         }

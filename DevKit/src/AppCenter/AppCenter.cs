@@ -96,7 +96,7 @@ namespace DevKit.AppCenter
             // Picks the user id in this order: the caller's uuid, then the saved one, then a new
             // GUID. An empty saved string counts as missing, so a new id is made. Because the GUID
             // is saved, the same id survives restarts.
-            var uuidHandle = new Func<string>(() =>
+            var userId = new Func<string>(() =>
             {
                 if (uuid != null)
                     return uuid;
@@ -108,7 +108,7 @@ namespace DevKit.AppCenter
                 return Properties.Settings.Default.DevKitUUID;
             })();
             
-            CrashReportWindowController.Shared.UUID = uuidHandle;
+            CrashReportWindowController.Shared.UUID = userId;
             // The SDK switch is set from the saved setting before Start, so a user who opted out
             // sends nothing at launch.
             TrackingMode = Properties.Settings.Default.DevKitAllowTracking ? TrackingOptions.Allowed : TrackingOptions.Disallowed;
@@ -119,7 +119,7 @@ namespace DevKit.AppCenter
                 // only through the confirmation window, which opens the network only while
                 // sending.
                 Crashes.SetEnabledAsync(true);
-                Microsoft.AppCenter.AppCenter.SetUserId(uuidHandle);    
+                Microsoft.AppCenter.AppCenter.SetUserId(userId);    
             }
             catch
             {

@@ -212,12 +212,12 @@ namespace brireBex.Helpers
 
         internal static Uri GetCompanyDataDirectory()
         {
-            var appSettingsDirectory = Path.Combine(
+            var companyDataDirectoryPath = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 NORSANEX.CSharp.Windows.Application.ApplicationCompany());
             try
             {
-                var unFastenedUri = new Uri(appSettingsDirectory);
+                var unFastenedUri = new Uri(companyDataDirectoryPath);
                 // The result is the company folder that IsBaseOf tests during a reset.
                 return Utilities.FastenDirectoryUri(unFastenedUri);
             }

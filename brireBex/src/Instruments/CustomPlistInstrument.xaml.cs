@@ -75,23 +75,23 @@ namespace brireBex.Instruments
             try
             {
                 // A null result means the user cancelled, so the key keeps its current value.
-                if (!(ShowPlistLoadDialog(key.Prototype) is object x))
+                if (!(ShowPlistLoadDialog(key.Prototype) is object loadedValue))
                     return;
 
                 if (key.Prototype.Kind == PFMKeyPrototype.Kinds.dictionary)
                 {
-                    key.Value = x;
+                    key.Value = loadedValue;
                 }
                 else if (key.Prototype.Kind == PFMKeyPrototype.Kinds.array)
                 {
                     // Arrays with subkey definitions get their items wrapped as subkeys; otherwise
                     // the parsed list is stored directly.
-                    if (key.Prototype.Subkeys?.Count > 0 && x is List<object> objectList)
+                    if (key.Prototype.Subkeys?.Count > 0 && loadedValue is List<object> objectList)
                     {
                         key.Value = PreferenceKey.InstantiateArraySubkeys(objectList, key);
                     }
                     else
-                        key.Value = x;
+                        key.Value = loadedValue;
                 }
             }
             catch (CustomPlistInstrumentException ex)
@@ -215,25 +215,25 @@ namespace brireBex.Instruments
         /// </summary>
         public static Object? ShowPlistLoadDialog(PFMKeyPrototype prototype)
         {
-            if (!(ShowPlistLoadDialog() is object x))
+            if (!(ShowPlistLoadDialog() is object loadedValue))
                 return null;
 
             if (prototype.Kind == PFMKeyPrototype.Kinds.array)
             {
-                if (!(x is List<object> valueArray))
+                if (!(loadedValue is List<object> valueArray))
                     throw new PlistImportFailedRootNotArrayException();
 
-                if (!PFMKeyPrototype.ValueMatchesPrototype(x, prototype))
+                if (!PFMKeyPrototype.ValueMatchesPrototype(loadedValue, prototype))
                     throw new PlistImportFailedNoMatchWithManifestException();
 
                 return valueArray;
             }
             else if (prototype.Kind == PFMKeyPrototype.Kinds.dictionary)
             {
-                if (!(x is Dictionary<string, object> valueDictionary))
+                if (!(loadedValue is Dictionary<string, object> valueDictionary))
                     throw new PlistImportFailedRootNotDicitonaryException();
 
-                if (!PFMKeyPrototype.ValueMatchesPrototype(x, prototype))
+                if (!PFMKeyPrototype.ValueMatchesPrototype(loadedValue, prototype))
                     throw new PlistImportFailedNoMatchWithManifestException();
 
                 return valueDictionary;

@@ -27,14 +27,14 @@ public partial class ImageInstrument:Instrument
 	{
 		// Unhook the old key first. Otherwise a key that was swapped out would keep refreshing
 		// this control.
-		if (e.OldValue is PreferenceKey aNonConformingDict)
-			aNonConformingDict.PropertyChanged -= PreferenceKeyPropertyChanged;
+		if (e.OldValue is PreferenceKey oldPreferenceKey)
+			oldPreferenceKey.PropertyChanged -= PreferenceKeyPropertyChanged;
 
 		// A data context that is not a PreferenceKey leaves the display as it was.
-		if (DataContext is not PreferenceKey someDict)
+		if (DataContext is not PreferenceKey preferenceKey)
 			return;
 
-		someDict.PropertyChanged += PreferenceKeyPropertyChanged;
+		preferenceKey.PropertyChanged += PreferenceKeyPropertyChanged;
 
 		RefreshDisplayBasedOnValue();
 	}

@@ -137,8 +137,8 @@ namespace brireBex.Sections
 
         void PayloadsRemovedFromProfile(List<Payload> payloads)
         {
-            var sectionsAndServices = GetSectionsAndPayloadViewModels(payloads);
-            foreach (var (section, payloadViewModels) in sectionsAndServices.Select(kvp => (kvp.Key, kvp.Value)))
+            var sectionsAndPayloadViewModels = GetSectionsAndPayloadViewModels(payloads);
+            foreach (var (section, payloadViewModels) in sectionsAndPayloadViewModels.Select(kvp => (kvp.Key, kvp.Value)))
             {
                 // View models that are in transition are left in place even when their payload was
                 // removed.
@@ -169,22 +169,22 @@ namespace brireBex.Sections
         {
             // This groups the view models to remove by the section that holds them, so each
             // section gets one PayloadsRemoved call.
-            var sectionServices = new Dictionary<Section, List<PayloadViewModel>>();
+            var payloadViewModelsBySection = new Dictionary<Section, List<PayloadViewModel>>();
             foreach (var section in Sections)
             {
                 foreach (var model in section.PayloadViewModels)
                 {
                     if (payloadViewModelsToRemove.Contains(model))
                     {
-                        var serviceArrayForSection = sectionServices.TryGetValue(section, out var services) ? services : new List<PayloadViewModel>();
-                        serviceArrayForSection.Add(model);
-                        sectionServices[section] = serviceArrayForSection;
+                        var payloadViewModelsForSection = payloadViewModelsBySection.TryGetValue(section, out var existingPayloadViewModels) ? existingPayloadViewModels : new List<PayloadViewModel>();
+                        payloadViewModelsForSection.Add(model);
+                        payloadViewModelsBySection[section] = payloadViewModelsForSection;
                     }
                 }
             }
 
-            foreach (var (section, serviceArray) in sectionServices.Select(kvp => (kvp.Key, kvp.Value)))
-                RemovePayloadViewModels(serviceArray, section);
+            foreach (var (section, payloadViewModels) in payloadViewModelsBySection.Select(kvp => (kvp.Key, kvp.Value)))
+                RemovePayloadViewModels(payloadViewModels, section);
         }
 
         void ResetManagedClientPayloadViewModels(Payload payload)
@@ -227,14 +227,14 @@ namespace brireBex.Sections
         {
             foreach (var addedPayloadViewModel in addedPayloadViewModels)
             {
-                var previouslyUndiscoveredSection =
+                var existingSection =
                     Sections.FirstOrDefault(section => section.Domains.Keys.Contains(addedPayloadViewModel.DomainPrototype.DomainString));
 
                 // An unfamiliar section is never reused. A second payload whose domain matches one
                 // gets a section of its own.
-                if (!(previouslyUndiscoveredSection is null) && previouslyUndiscoveredSection.SectionKind != Section.Kinds.unfamiliar)
+                if (!(existingSection is null) && existingSection.SectionKind != Section.Kinds.unfamiliar)
                 {
-                    previouslyUndiscoveredSection.PayloadAdded(addedPayloadViewModel);
+                    existingSection.PayloadAdded(addedPayloadViewModel);
                 }
                 else
                 {

@@ -364,7 +364,7 @@ namespace brireBex.View_Models
             // target means no managed-preferences payload exists yet, so a new one is built
             // further down.
             var sortedMCXPreferencesLocations = mcxPreferencesLocations.OrderByDescending(location => location.LocationScore).ToList();
-            var payloadContentKeyDesignumOptional = sortedMCXPreferencesLocations.Count > 0 ? sortedMCXPreferencesLocations[0] as MCXPreferencesLocation? : null;
+            var bestMCXPreferencesLocation = sortedMCXPreferencesLocations.Count > 0 ? sortedMCXPreferencesLocations[0] as MCXPreferencesLocation? : null;
             
             var preferenceKeysToKeep = new List<PreferenceKey>();
             var preferenceKeysToAdd = new List<PreferenceKey>();
@@ -440,7 +440,7 @@ namespace brireBex.View_Models
             // Reuses the deepest existing level: mode array, then mode dictionary, then
             // PayloadContent key. Only when none of them exists is a whole new managed-preferences
             // payload added to the profile.
-            if (payloadContentKeyDesignumOptional?.MCXModeArrayKey is {} mcxModeArrayKey) {
+            if (bestMCXPreferencesLocation?.MCXModeArrayKey is {} mcxModeArrayKey) {
                 // MCX Arr Key exists
                 // Modify Payload Array to add new item
                 if (mcxModeArrayKey.Value is BindingList<PreferenceKey> arrayOfAppliedPayloadContent) {
@@ -458,7 +458,7 @@ namespace brireBex.View_Models
                 var mcxArrayKey = new PreferenceKey(mcxModeSubkeyPrototype, arrayOfAppliedPayloadContent);
                 mcxPayloadKey.ParentKey = mcxArrayKey;
 
-                if (payloadContentKeyDesignumOptional?.MCXModesDictionaryKey is {} mcxModesDictionaryKey) {
+                if (bestMCXPreferencesLocation?.MCXModesDictionaryKey is {} mcxModesDictionaryKey) {
                     // MCX Dictionary Key exists
                     // Modify dictionary to add new array
                     if (mcxModesDictionaryKey.Value is Dictionary<string, dynamic?>) {
@@ -477,7 +477,7 @@ namespace brireBex.View_Models
                     var newMCXModesDictionaryKey = new PreferenceKey(wildcardSubkeyPrototype, mcxModeDictionaryValue);
                     mcxArrayKey.ParentKey = newMCXModesDictionaryKey;
 
-                    if (payloadContentKeyDesignumOptional?.PayloadContentKey is {} payloadContentKey) {
+                    if (bestMCXPreferencesLocation?.PayloadContentKey is {} payloadContentKey) {
                         // PayloadContent Key exists
                         // Modify PayloadContent Key dictionary to add new mcx type entry
                         if (payloadContentKey.Value is Dictionary<string, dynamic?>) {
@@ -626,14 +626,14 @@ namespace brireBex.View_Models
         private void ConvertPayloadToGeneralPayload() {
             if (profile is not {} unwrappedProfile) { return; }
             
-            Dictionary<string, dynamic?>? descriptorMetadataMaybe = null;
+            Dictionary<string, dynamic?>? unfamiliarSettingsDictionary = null;
             if (DomainPrototype.IsUnfamiliar) {
                 // An unfamiliar domain converts back only when its settings hold raw values and no
                 // PreferenceKey objects; otherwise the conversion is abandoned with nothing
                 // changed.
                 if (!(MCXPreferenceSettingsKey?.Value is Dictionary<string, dynamic?> mcxPreferenceSettings)) { return; }
                 if (mcxPreferenceSettings.Values.OfType<PreferenceKey>().Count() != 0) { return; }
-                descriptorMetadataMaybe = mcxPreferenceSettings;
+                unfamiliarSettingsDictionary = mcxPreferenceSettings;
             }
 
             InTransition = true;
@@ -651,8 +651,8 @@ namespace brireBex.View_Models
             
             // The raw dictionary is used for unfamiliar domains; otherwise the current
             // PreferenceKeys move into a new general payload.
-            var newPayload = descriptorMetadataMaybe != null
-                ? new Payload(DomainPrototype, unwrappedProfile, descriptorMetadataMaybe, true)
+            var newPayload = unfamiliarSettingsDictionary != null
+                ? new Payload(DomainPrototype, unwrappedProfile, unfamiliarSettingsDictionary, true)
                 : new Payload(DomainPrototype, PreferenceKeys, unwrappedProfile);
             
             Payload = newPayload;

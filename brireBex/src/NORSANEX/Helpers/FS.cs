@@ -141,10 +141,10 @@ namespace NORSANEX.Helpers
                 }
                 else
                 {
-                    var iconListHalfJumboID = new Guid("46EB5926-582E-4017-9FDF-E8998DAA0950");
+                    var imageListInterfaceId = new Guid("46EB5926-582E-4017-9FDF-E8998DAA0950");
                     IntPtr imgList;
                     Shell32.SHGetImageList(size == ShellIconSize.Jumbo ? Shell32.SHIL_JUMBO : Shell32.SHIL_EXTRALARGE,
-                                           ref iconListHalfJumboID,
+                                           ref imageListInterfaceId,
                                            out imgList);
 
 

@@ -50,15 +50,15 @@ namespace brireBex.View_Controllers.Value_Converters
                 {
                     if (childAsPreferenceKey.Value is BindingList<PreferenceKey> childAsList)
                     {
-                        if (childAsList.FirstOrDefault() is PreferenceKey subDict)
+                        if (childAsList.FirstOrDefault() is PreferenceKey pairKey)
                         {
-                            if (subDict.Prototype.Kind == PFMKeyPrototype.Kinds.array)
+                            if (pairKey.Prototype.Kind == PFMKeyPrototype.Kinds.array)
                             {
-                                if (subDict.Value is BindingList<PreferenceKey> subDictItems)
+                                if (pairKey.Value is BindingList<PreferenceKey> pairItems)
                                 {
-                                    if (subDictItems.Count() == 2 &&
-                                        subDictItems[0] is PreferenceKey key &&
-                                        subDictItems[1] is PreferenceKey valueKey)
+                                    if (pairItems.Count() == 2 &&
+                                        pairItems[0] is PreferenceKey key &&
+                                        pairItems[1] is PreferenceKey valueKey)
                                     {
                                         if (key.Value is string keyString && valueKey.Value is string valueString)
                                         {
@@ -105,23 +105,23 @@ namespace brireBex.View_Controllers.Value_Converters
             {
                 // Splits at the first '=' only, so "CN=a=b" gives key "CN" and value "a=b". A
                 // segment with no value, such as "CN", gets an empty value.
-                List<string> keys = element.Split(new char[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries).ToList();
+                List<string> keyAndValue = element.Split(new char[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 List<object> dictElement = new List<object>();
-                if (keys.Count() >= 1)
+                if (keyAndValue.Count() >= 1)
                 {
-                    dictElement.Add(keys[0]);
+                    dictElement.Add(keyAndValue[0]);
 
-                    string value1;
-                    if (keys.Count == 2)
+                    string attributeValue;
+                    if (keyAndValue.Count == 2)
                     {
-                        value1 = keys[1];
+                        attributeValue = keyAndValue[1];
                     }
                     else
                     {
-                        value1 = "";
+                        attributeValue = "";
                     }
-                    dictElement.Add(value1);
+                    dictElement.Add(attributeValue);
                     PreferenceKey dictElementAsKey = new PreferenceKey(unwrappedSubArrayPrototype, new List<object>() { dictElement }, RootPreferenceKey);
                     array.Add(dictElementAsKey);
                 }

@@ -11,12 +11,12 @@ namespace brireBex.View_Controllers.Value_Converters
         {
             // Any IConvertible, including doubles and strings, is formatted with the binding
             // culture.
-            if (!(value is IConvertible longValue))
+            if (!(value is IConvertible convertibleValue))
             {
                 return null;
             }
 
-            return longValue.ToString(culture);
+            return convertibleValue.ToString(culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -42,8 +42,8 @@ namespace brireBex.View_Controllers.Value_Converters
 
             foreach (var item in ComboBox.Items)
             {
-                string str1 = value as string;
-                if (str1 == null)
+                string valueString = value as string;
+                if (valueString == null)
                 {
                     continue;
                 }
@@ -52,12 +52,12 @@ namespace brireBex.View_Controllers.Value_Converters
                 {
                     continue;
                 }
-                string str2 = comboBoxItem.Content as string;
-                if (str2 == null)
+                string itemContent = comboBoxItem.Content as string;
+                if (itemContent == null)
                 {
                     continue;
                 }
-                if (str2 == str1)
+                if (itemContent == valueString)
                 {
                     return comboBoxItem;
                 }
@@ -77,42 +77,42 @@ namespace brireBex.View_Controllers.Value_Converters
 
             foreach (var item in ComboBox.Items)
             {
-                ComboBoxItem comboBoxItem1 = value as ComboBoxItem;
-                if(comboBoxItem1 == null)
+                ComboBoxItem selectedItem = value as ComboBoxItem;
+                if(selectedItem == null)
                 {
                     continue;
                 }
-                ComboBoxItem comboBoxItem2 = item as ComboBoxItem;
-                if (comboBoxItem2 == null)
+                ComboBoxItem listItem = item as ComboBoxItem;
+                if (listItem == null)
                 {
                     continue;
                 }
                 // Compares by reference, so only an item that is actually in this combo box's list
                 // matches.
-                if (comboBoxItem2 != comboBoxItem1)
+                if (listItem != selectedItem)
                 {
                     continue;
                 }
-                string str1 = comboBoxItem1.Content as string;
-                if (str1 == null)
+                string selectedContent = selectedItem.Content as string;
+                if (selectedContent == null)
                 {
                     continue;
                 }
-                string str2 = comboBoxItem2.Content as string;
-                if (str2 == null)
+                string listContent = listItem.Content as string;
+                if (listContent == null)
                 {
                     continue;
                 }
-                if (str2 != str1)
+                if (listContent != selectedContent)
                 {
                     continue;
                 }
 
                 // Choosing the no-value item writes noValueValue back instead of the item's text.
-                if(comboBoxItem1 == NoValueItem)
+                if(selectedItem == NoValueItem)
                     return this.NoValueValue;
                 else
-                    return str1;
+                    return selectedContent;
             }
             return DependencyProperty.UnsetValue;
         }
