@@ -265,7 +265,7 @@ namespace brireBex
                         "The set online manifest repository branch name is invalid."
                         ;
 
-                    this.Sidebar.SelectItemWithTitle($"{MainStrings.eWvhPgKctitle}");
+                    this.Sidebar.SelectItemWithTitle(MainStrings.eWvhPgKctitle);
 
                     // Only a non-Continue answer keeps the window open. Continue ("Revert to
                     // previous settings") lets it close without saving, so the stored settings
@@ -293,7 +293,7 @@ namespace brireBex
                 else
                 {
                     // inform user that validation is taking place
-                    this.Sidebar.SelectItemWithTitle($"{MainStrings.eWvhPgKctitle}");
+                    this.Sidebar.SelectItemWithTitle(MainStrings.eWvhPgKctitle);
                     // this.IsValidatingRepositorySettings property needs to be reset either for validation failure
                     // or exit from validation.
                     this.IsValidatingRepositorySettings = true;
@@ -363,7 +363,7 @@ namespace brireBex
                     if (response == DevKit.Alert.Box.Response.Stop)
                     {
                         e.Cancel = true;
-                        this.Sidebar.SelectItemWithTitle($"{MainStrings.eWvhPgKctitle}");
+                        this.Sidebar.SelectItemWithTitle(MainStrings.eWvhPgKctitle);
                     }
                     
                     return;
@@ -382,7 +382,7 @@ namespace brireBex
                 if (response == DevKit.Alert.Box.Response.Stop)
                 {
                     e.Cancel = true;
-                    this.Sidebar.SelectItemWithTitle($"{MainStrings.eWvhPgKctitle}");
+                    this.Sidebar.SelectItemWithTitle(MainStrings.eWvhPgKctitle);
 
                     currentController._OnlineManifestRepositoryAddressTextBox.Focus();
                 }

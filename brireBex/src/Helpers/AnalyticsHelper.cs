@@ -32,7 +32,7 @@ namespace brireBex.Helpers
 		#region Var - Lazy
 
 		public Lazy<List<string>> nonIdentifiablePayloadDomains { get; private set; } = new Lazy<List<string>>(
-			() => (((App)System.Windows.Application.Current).BundledManifestRepository as ManifestRepository).EnumerateStandardizedManifests().Select(fileUri => Path.GetFileNameWithoutExtension(fileUri.LocalPath)).ToList()
+			() => ((App)System.Windows.Application.Current).BundledManifestRepository.EnumerateStandardizedManifests().Select(fileUri => Path.GetFileNameWithoutExtension(fileUri.LocalPath)).ToList()
 		);
 
 		#endregion

@@ -489,7 +489,7 @@ namespace brireBex.Helpers
             // also suppresses the version suffix below.
             string Precedifier(string lifeCycleVersion, string testedVersion)
             {
-                if (Utilities.CompareVersionStrings(lifeCycleVersion, testedVersion) != 0) { return "ahead of "; }
+                if (Utilities.CompareVersionStrings(lifeCycleVersion, testedVersion) != Utilities.ComparisonResult.OrderedSame) { return "ahead of "; }
                 return "";
             }
 

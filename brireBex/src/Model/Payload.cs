@@ -223,7 +223,7 @@ namespace brireBex.Model
 
                 if (fileData.Length > 0)
                 {
-                    payloadFileDataSubkey.Value = (Object)fileData;
+                    payloadFileDataSubkey.Value = fileData;
 
                     if (payload.DomainPrototype.PayloadFileNameSubkeyName is String payloadFileNameSubkeyName
                         && payload.PreferenceKeys.FirstOrDefault(((PreferenceKey preferenceKey) => preferenceKey.Prototype.Name == payloadFileNameSubkeyName)) is PreferenceKey payloadFileNameSubkey)

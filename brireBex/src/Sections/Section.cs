@@ -124,7 +124,7 @@ namespace brireBex.Sections
                 // A negative SortPriority maps to 999 and larger values are capped at 999, so the
                 // priority always pads to exactly three digits. For example, 7 becomes "007" and
                 // 1500 becomes "999". Ordinal string sorting then matches numeric order.
-                uint thenPriority = SortPriority < 0 ? 999 : Math.Min(999, (uint)SortPriority);
+                uint thenPriority = SortPriority < 0 ? 999 : Math.Min(999, SortPriority);
                 // The key is context digit, then category digit, then three priority digits, then
                 // the title. For example, a configured System section with priority 12 titled
                 // "Mail" gives "01012Mail" and sorts above any unconfigured section, which starts

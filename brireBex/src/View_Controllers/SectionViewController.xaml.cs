@@ -98,7 +98,7 @@ namespace brireBex.View_Controllers
             {
                 // HasErrors is derived here rather than set by callers, so it is true exactly when
                 // ErrorCount is above zero.
-                o.SetValue(HasErrorsProperty, (o as SectionViewController)?.ErrorCount > 0 ? true : false);
+                o.SetValue(HasErrorsProperty, controller.ErrorCount > 0);
                 // Raised in addition to the dependency property notification, for listeners that
                 // only use INotifyPropertyChanged.
                 controller.PropertyChanged?.Invoke(controller, new PropertyChangedEventArgs(nameof(ErrorCount)));
@@ -245,7 +245,7 @@ namespace brireBex.View_Controllers
                 foreach (PayloadViewController payloadViewController in removedPayloadControllers)
                 {
                     PayloadControllers.Remove(payloadViewController);
-                    _PayloadsStackPanel.Children.Remove(payloadViewController as UIElement);
+                    _PayloadsStackPanel.Children.Remove(payloadViewController);
                 }
             }
 

@@ -37,7 +37,7 @@ namespace brireBex.View_Controllers.Value_Converters
                 return null;
             }
 
-            return longValue > 0 ? true : false;
+            return longValue > 0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
