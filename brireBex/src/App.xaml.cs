@@ -778,8 +778,7 @@ namespace brireBex
 		{
 			if (signingIdentityDescriptor is not null)
 			{
-				var description = signingIdentityDescriptor;
-				Settings.Default.preferencesDefaultsSigningIdentity_Thumbprint = description.Thumbprint;
+				Settings.Default.preferencesDefaultsSigningIdentity_Thumbprint = signingIdentityDescriptor.Thumbprint;
 			} else
 			{
 				Settings.Default.preferencesDefaultsSigningIdentity_Thumbprint = null;

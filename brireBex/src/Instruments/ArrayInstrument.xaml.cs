@@ -495,7 +495,7 @@ public partial class ArrayInstrument : Instrument
                         if(field.Prototype.DefaultValue is long)
                             field.Value = long.Parse(field.Prototype.DefaultValue.ToString());
                         else
-                            field.Value = Convert.ToInt64(0);
+                            field.Value = 0L;
                 }
                 break;
 
@@ -543,14 +543,12 @@ public partial class ArrayInstrument : Instrument
 
     private void _ArrayTableView_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-        var args = e;
-
-        if (args == null)
+        if (e == null)
         {
             return;
         }
 
-        var text = args.Text;
+        var text = e.Text;
 
         // Only the first character is checked. Control characters such as backspace do not start
         // an edit.

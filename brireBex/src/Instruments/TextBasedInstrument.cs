@@ -366,9 +366,7 @@ namespace brireBex.Instruments {
 				// key, so ControlTextInputPreview never sees it.
 				if (e.Key == Key.Space) {
 					// Reject the input if a space character would make the value invalid
-					if (sender is Control current_sender) {
-						e.Handled = !ValidateNewText(current_sender, " ");
-					}
+					e.Handled = !ValidateNewText(control, " ");
 				}
 				// Alt+Return inserts a line break for string and data kinds only.
 				if (Keyboard.Modifiers == ModifierKeys.Alt && Keyboard.IsKeyDown(Key.Return)) {
@@ -546,7 +544,7 @@ namespace brireBex.Instruments {
 			Binding myValueTextFieldBinding = new Binding {
 				Mode = bindingMode,
 				Converter = ValueConverter,
-				Path = new PropertyPath($"{nameof(PreferenceKey.Value)}"),
+				Path = new PropertyPath(nameof(PreferenceKey.Value)),
 				UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
 			};
 

@@ -415,22 +415,19 @@ namespace brireBex.Model
 
 			if (subkeyRepresentingCustomDictionaryValue != null)
 			{
-				var subkeyRepresentingCustomDictionaryValue_ = subkeyRepresentingCustomDictionaryValue;
-
 				// Example: subkeys A and "{{value}}" with value {A:1, x:2, y:null}. A comes from
 				// its named prototype, x from "{{value}}", and y is dropped because its value is
 				// null.
 				if (valueDictionary != null)
 				{
 					// Current value exists
-					var valueDictionary_ = valueDictionary;
-					var unconsumedKeys = new HashSet<string>(valueDictionary_.Keys).Except(new HashSet<string>(instantiatedSubkeys.Keys));
+					var unconsumedKeys = new HashSet<string>(valueDictionary.Keys).Except(new HashSet<string>(instantiatedSubkeys.Keys));
 					
 					foreach (var key in unconsumedKeys)
 					{
-						var value = valueDictionary_.Get(key);
+						var value = valueDictionary.Get(key);
 						if (value != null)
-							instantiatedSubkeys[key] = new PreferenceKey(subkeyRepresentingCustomDictionaryValue_, value, parentPreferenceKey);
+							instantiatedSubkeys[key] = new PreferenceKey(subkeyRepresentingCustomDictionaryValue, value, parentPreferenceKey);
 					}
 				}
 			}
@@ -454,24 +451,22 @@ namespace brireBex.Model
 		public static object InstantiateArraySubkeys(List<object> valueArray, PreferenceKey parent)
 		{
 			if (valueArray == null) return null;
-			var valueArray_ = valueArray;
 
 			var subkeyPrototypes = parent.Prototype.Subkeys;
-			if (subkeyPrototypes == null) return valueArray_;
-			var subkeyPrototypes_ = subkeyPrototypes;
+			if (subkeyPrototypes == null) return valueArray;
 
 			var instantiatedSubkeys = new BindingList<PreferenceKey>();
 
 			if (subkeyPrototypes.Count() == 1)
-				foreach (var value in valueArray_)
+				foreach (var value in valueArray)
 				{
-					var item = new PreferenceKey(subkeyPrototypes_[0], value, parent);
+					var item = new PreferenceKey(subkeyPrototypes[0], value, parent);
 					instantiatedSubkeys.Add(item);
 				}
 			else if (subkeyPrototypes.Count() > 1)
 			{
-				foreach (var value in valueArray_)
-					foreach (var subkeyPrototype in subkeyPrototypes_)
+				foreach (var value in valueArray)
+					foreach (var subkeyPrototype in subkeyPrototypes)
 						if (PFMKeyPrototype.ValueMatchesPrototype(value, subkeyPrototype))
 						{
 							var item = new PreferenceKey(subkeyPrototype, value, parent);
@@ -480,7 +475,7 @@ namespace brireBex.Model
 						}
 			}
 			else
-				return valueArray_; // Invalid state: array key should have subkey prototypes
+				return valueArray; // Invalid state: array key should have subkey prototypes
 
 			return instantiatedSubkeys;
 		}
@@ -907,7 +902,7 @@ namespace brireBex.Model
 						foreach (var subkeyPrototype in Prototype.Subkeys)
 							if (subkeyPrototype.Name is string subkeyKey)
 								if (dictionaryValue.TryGetValue(subkeyKey, out object subkeyInstance))
-									if (subkeyInstance as PreferenceKey is PreferenceKey subsubkey)
+									if (subkeyInstance is PreferenceKey subsubkey)
 										returnValue.AddRange(subsubkey.GetKeysOrSurfacedSubkeys());
 
 			return returnValue;
@@ -1038,7 +1033,7 @@ namespace brireBex.Model
 
 			var firstKey = separatorIndex == -1 ?
 				path :
-				path.Substring(0, separatorIndex).ToString();
+				path.Substring(0, separatorIndex);
 
 			var ownValue = Value;
 			if (!(ownValue is Dictionary<string, object> dictionary)) return null;

@@ -285,8 +285,7 @@ namespace brireBex.Model {
             }
 
             if(detectedDescriptors != null) {
-                List<SigningIdentityDescriptor> descriptors = detectedDescriptors;
-                SigningIdentityDescriptor descriptor = descriptors.FirstOrDefault();
+                SigningIdentityDescriptor descriptor = detectedDescriptors.FirstOrDefault();
                 if(descriptor is not null) {
                     profile.SigningIdentityDescriptor = descriptor;
                 }

@@ -257,10 +257,7 @@ namespace brireBex.Prototype
 			
 			// Building from a domain string alone is enough, because the payload's other keys are
 			// not used to shape the manifest.
-			PFMDomain ret = NewAdHocFromDomainString(domainString);
-			if (ret == null) return null;
-			
-			return ret;
+			return NewAdHocFromDomainString(domainString);
 		}
 		
 		public static PFMDomain NewAdHocFromDomainString(string domainString)

@@ -68,8 +68,7 @@ namespace NORSANEX.Manifests
       if (!(obj is SharedIPad))
         return false;
 
-      var rhs = (SharedIPad) obj;
-      return Equals(rhs);
+      return Equals((SharedIPad) obj);
     }
 
     public override int GetHashCode()

@@ -179,9 +179,8 @@ namespace NORSANEX.Manifests
 								}
 								else
 								{
-									List<object> newGroupKeys = new List<object>();
-									groups[rangeListValue] = newGroupKeys;
-									groupKeys = newGroupKeys;
+									groupKeys = new List<object>();
+									groups[rangeListValue] = groupKeys;
 								}
 
 								// Insert keys
@@ -206,10 +205,7 @@ namespace NORSANEX.Manifests
 				}
 
 				// Process subkeys
-				List<object> convertedSubkeysObject = ConvertSubkeys(convertedSubkeys, cascadingManifestSettings ?? Settings_Objects.CascadingManifestSettings.NewWithAllPlatforms());
-
-				// Finish
-				convertedManifest["pfm_subkeys"] = convertedSubkeysObject;
+				convertedManifest["pfm_subkeys"] = ConvertSubkeys(convertedSubkeys, cascadingManifestSettings ?? Settings_Objects.CascadingManifestSettings.NewWithAllPlatforms());
 			}
 
 			// Done
@@ -266,8 +262,7 @@ namespace NORSANEX.Manifests
 								}
 								break;
 							case "pfm_excluded":
-								object excluded = entry.Value;
-								if (excluded is bool excludedBool)
+								if (entry.Value is bool excludedBool)
 								{
 									convertedSubkeyEntryDictionary["pfm_cydatra_ghost_key"] = excludedBool;
 								}

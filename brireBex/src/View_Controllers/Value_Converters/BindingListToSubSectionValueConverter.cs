@@ -34,11 +34,10 @@ namespace brireBex.View_Controllers.Value_Converters
             {
                 return null;
             }
-            BindingListSubSection<PreferenceKey> bindingList = new BindingListSubSection<PreferenceKey>(preferenceKeys)
+            return new BindingListSubSection<PreferenceKey>(preferenceKeys)
             {
                 Predicate = (PreferenceKey filteredPreferenceKey) => filteredPreferenceKey.Prototype == unwrappedSubSectionPreferenceKeyPrototype
             };
-            return bindingList;
         }
 
         /// <summary>
