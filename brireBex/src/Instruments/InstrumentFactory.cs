@@ -27,8 +27,7 @@ namespace brireBex.Instruments
 		}
 
 		/// <summary>
-		/// Types with no case of their own, such as String, CustomPlist... wait, see below:
-		/// NotSupported and String fall to StringInstrument.
+		/// Types with no case of their own, NotSupported and String, fall to StringInstrument.
 		/// </summary>
 		internal static Instrument GetInstrumentOfType(Types type)
 		{
