@@ -87,10 +87,10 @@ namespace brireBex.View_Controllers
             }
             selectedGroupIndex = index;
             // Delegates of any other type are not notified.
-            PayloadViewController payloadProtoype = GroupSelectorDelegate as PayloadViewController;
-            if (payloadProtoype != null)
+            PayloadViewController payloadViewController = GroupSelectorDelegate as PayloadViewController;
+            if (payloadViewController != null)
             {
-                payloadProtoype.SelectedGroupChanged(index);
+                payloadViewController.SelectedGroupChanged(index);
             }
         }
 

@@ -49,11 +49,11 @@ namespace brireBex.View_Controllers.Value_Converters
       }
       else
       {
-        var success = value.TryGetInt64(out var numInt);
+        var success = value.TryGetInt64(out var longValue);
         if (!success)
           return null;
 
-        valueString = numInt.ToString();
+        valueString = longValue.ToString();
       }
 
       // The pretty-range keys are the numbers' string forms, so the lookup depends on ToString

@@ -182,7 +182,7 @@ namespace brireBex.View_Controllers.Field_Controllers.Control_Parts
                     break;
             }
             // This covers stages without an icon and icon fields that are null.
-            if (!(image is BitmapImage imageNonn))
+            if (!(image is BitmapImage bitmapImage))
             {
                 return null;
             }
@@ -190,7 +190,7 @@ namespace brireBex.View_Controllers.Field_Controllers.Control_Parts
             // aspect ratio.
             return new Image()
             {
-                Source = imageNonn,
+                Source = bitmapImage,
                 Height = 8,
                 Margin = new Thickness(1,1,0,0)
             };
