@@ -52,7 +52,7 @@ namespace NORSANEX.Manifests
         /// True when the model's introduction is a version later than the given one, so the item
         /// is not yet available there. An empty version counts as 0, the earliest.
         /// </summary>
-        public bool IntroducedOn(Models model, string version) => IsVersion(this[model]?.Introduced) && (int)brireBex.Utilities.CompareVersionStrings(this[model].Introduced, version ?? "") > 0;
+        public bool IntroducedOn(Models model, string version) => IsVersion(this[model]?.Introduced) && brireBex.Utilities.CompareVersionStrings(this[model].Introduced, version ?? "") == brireBex.Utilities.ComparisonResult.OrderedDescending;
 
         /// <summary>
         /// True when the model's deprecation is a version at or before the given one.
@@ -102,7 +102,7 @@ namespace NORSANEX.Manifests
 
         private static bool IsVersion(string version) => version != null && version != "all" && version != "n/a";
 
-        private static bool IsAtOrBefore(string itemVersion, string version) => IsVersion(itemVersion) && (int)brireBex.Utilities.CompareVersionStrings(itemVersion, version ?? "") <= 0;
+        private static bool IsAtOrBefore(string itemVersion, string version) => IsVersion(itemVersion) && brireBex.Utilities.CompareVersionStrings(itemVersion, version ?? "") != brireBex.Utilities.ComparisonResult.OrderedDescending;
 
     }
 }
