@@ -141,9 +141,7 @@ namespace brireBex.ViewModels
 			HighlightedTermMatchesTitle = AllTermRanges(PreferenceKey?.Prototype.Title);
 			HighlightedTermMatchesDescription = AllTermRanges(PreferenceKey?.Prototype.DescriptionLine);
 			HighlightedTermMatchesName = AllTermRanges(PreferenceKey?.Prototype.Name);
-			ShowKeyName = (FieldDisplaySettings?.ShowFieldName ?? true) || HighlightedTermMatchesName.Count > 0;
-			ShowFieldPlatforms = (FieldDisplaySettings?.ShowPlatformTag ?? true) && ((FieldDisplaySettings?.ShowPlatformTagOnlyWhenDifferent ?? true) == false || !Equals(FieldDisplaySettings?.DomainSupportedOSes, PreferenceKey?.Prototype.SupportedOSes));
-			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AreAllDetailsHidden)));
+			UpdateKeyNameAndPlatformsVisibility();
 
 			if (FieldValidator != null)
 				FieldValidator.PropertyChanged -= FieldValidationStatusChanged;
@@ -199,10 +197,6 @@ namespace brireBex.ViewModels
 				}
 			}
 
-			// Missing FieldDisplaySettings show the key name. A name match forces the key name to
-			// show even when it is turned off.
-			ShowKeyName = (FieldDisplaySettings?.ShowFieldName ?? true) || HighlightedTermMatchesName.Count > 0;
-
 			if (FieldDisplaySettings?.ShowSupervisionTag != oldSettings?.ShowSupervisionTag)
 			{
 				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShowSupervisionTag)));
@@ -215,6 +209,17 @@ namespace brireBex.ViewModels
 			{
 				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ShowBooleanDescription)));
 			}
+			UpdateKeyNameAndPlatformsVisibility();
+		}
+
+		/// <summary>
+		/// The key name and the platform tags depend on both the key and the display settings.
+		/// </summary>
+		private void UpdateKeyNameAndPlatformsVisibility()
+		{
+			// Missing FieldDisplaySettings show the key name. A name match forces the key name to
+			// show even when it is turned off.
+			ShowKeyName = (FieldDisplaySettings?.ShowFieldName ?? true) || HighlightedTermMatchesName.Count > 0;
 			// Platforms show unless tags are off, or unless "only when different" is on and the
 			// domain's OS set equals the key's.
 			ShowFieldPlatforms = (FieldDisplaySettings?.ShowPlatformTag ?? true) && ((FieldDisplaySettings?.ShowPlatformTagOnlyWhenDifferent ?? true) == false || !Equals(FieldDisplaySettings?.DomainSupportedOSes, PreferenceKey?.Prototype.SupportedOSes));
