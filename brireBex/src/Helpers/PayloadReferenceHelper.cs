@@ -51,17 +51,7 @@ namespace brireBex.Helpers
                 }
 
                 // remove all observers and references
-                this.referredPayload = null;
-                if (trackedConfiguredPayloads is not null)
-                {
-                    trackedConfiguredPayloads.CollectionChanged -= ConfiguredPayloads_CollectionChanged;
-                    trackedConfiguredPayloads = null;
-                }
-                if (trackedUUIDKey != null)
-                {
-                    trackedUUIDKey.PropertyChanged -= ReferredUUIDKey_PropertyChanged;
-                    trackedUUIDKey = null;
-                }
+                ForgetReferredPayload();
             }
 
             // The match needs both the same UUID text and a domain from the prototype's list; the
@@ -90,6 +80,21 @@ namespace brireBex.Helpers
                 }
 
                 this.referredPayload = referredUUIDPayload;
+            }
+        }
+
+        private void ForgetReferredPayload()
+        {
+            this.referredPayload = null;
+            if (trackedConfiguredPayloads is not null)
+            {
+                trackedConfiguredPayloads.CollectionChanged -= ConfiguredPayloads_CollectionChanged;
+                trackedConfiguredPayloads = null;
+            }
+            if (trackedUUIDKey != null)
+            {
+                trackedUUIDKey.PropertyChanged -= ReferredUUIDKey_PropertyChanged;
+                trackedUUIDKey = null;
             }
         }
 
@@ -139,17 +144,7 @@ namespace brireBex.Helpers
                             newItem => (newItem.GetUUIDKey()?.Value as string) == (referredPayload.GetUUIDKey()?.Value as string))
                         is Payload replacementPayload)
                     {
-                        this.referredPayload = null;
-                        if (trackedConfiguredPayloads is not null)
-                        {
-                            trackedConfiguredPayloads.CollectionChanged -= ConfiguredPayloads_CollectionChanged;
-                            trackedConfiguredPayloads = null;
-                        }
-                        if (trackedUUIDKey != null)
-                        {
-                            trackedUUIDKey.PropertyChanged -= ReferredUUIDKey_PropertyChanged;
-                            trackedUUIDKey = null;
-                        }
+                        ForgetReferredPayload();
                         ReferringKey_PropertyChanged(this, new PropertyChangedEventArgs("Value"));
                         return;
                     }
