@@ -184,7 +184,7 @@ namespace brireBex.Helpers
 
             var copyDestinationDirectory = GetAppSettingsDirectory()?.LocalPath;
             if (copyDestinationDirectory is null) { return; }
-            if (File.Exists(copyDestinationDirectory))
+            if (Directory.Exists(copyDestinationDirectory))
             {
                 DeleteDirectory(copyDestinationDirectory);
             }
